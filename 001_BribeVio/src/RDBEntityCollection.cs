@@ -1,0 +1,34 @@
+using Microsoft.Exchange.WebServices.Data;
+using System;
+using System.DirectoryServices;
+using System.Management.Automation;
+using System.Runtime.InteropServices;
+
+namespace BribeVio
+{
+    /// <summary>
+    /// COM-visible collection of recovery database entries.
+    /// </summary>
+    [Guid("F70312A2-6474-4E16-8DB5-00CD70146665"), ComVisible(true)]
+    public class RDBEntityCollection : IRDBEntityCollection, IEntity
+    {
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1)]
+        public RecoveryDBEntity[] arrRDBEntity;
+
+        public IRecoveryDBEntity[] getRDBEntity()
+        {
+            return arrRDBEntity;
+        }
+
+        /// <summary>
+        /// The cast throws InvalidCastException unless the array really is a RecoveryDBEntity[]. An
+        /// array of other IRecoveryDBEntity types fails, while null passes.
+        /// </summary>
+        public void setRDBEntity(IRecoveryDBEntity[] entities)
+        {
+            arrRDBEntity = (RecoveryDBEntity[])entities;
+        }
+
+    }
+}
