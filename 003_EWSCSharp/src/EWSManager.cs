@@ -461,7 +461,7 @@ namespace EWSCSharp
             // log file.
             if (onMessage != null && messageQueue.isOpen() ) {
                 try {
-                    messageQueue.Add(new EWSMessage(firstEventNo, type, message));
+                    messageQueue.Add(new EWSMessage(firstEventNo, type, message, progressValue));
                 }
                 catch (Exception ex) {
                     _logger.Log(type.ToString() + " : " + message + Environment.NewLine + ex.Message, "");
