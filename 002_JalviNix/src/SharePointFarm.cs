@@ -210,6 +210,7 @@ namespace JalviNix
                 tmpWeb = tmpWeb.Substring(tmpWeb.IndexOf('/'));
             }
             tmpWeb = Utility.getWebRealURL(tmpWeb);
+            String webPath = tmpWeb;
 
             SPWebApplication webApp = Utility.findLocalFarmWebApplication(retStr);
             if (webApp != null)
@@ -247,10 +248,10 @@ namespace JalviNix
             // Fallback used when no web matched: under the "/sites/" managed path, the first
             // segment after it is taken as the site collection. For example, "/sites/hr/x" gives
             // "/sites/hr". The start index of 7 is the length of "/sites/".
-            if (tmpWeb.StartsWith("/sites/"))
+            if (webPath.StartsWith("/sites/"))
             {
-                int siteEnd = tmpWeb.IndexOf('/', 7);
-                String sitePart = (siteEnd >= 0) ? tmpWeb.Substring(0, siteEnd) : tmpWeb;
+                int siteEnd = webPath.IndexOf('/', 7);
+                String sitePart = (siteEnd >= 0) ? webPath.Substring(0, siteEnd) : webPath;
                 return retStr + sitePart;
             }
 

@@ -1,0 +1,57 @@
+// Does the host's part for JalviNix: creates its COM classes and calls them on the stand-in farm
+// (farm.xml), printing each result.
+using System;
+using System.IO;
+using JalviNix;
+using Microsoft.Win32;
+
+class Program
+{
+    static void Main()
+    {
+        string here = AppDomain.CurrentDomain.BaseDirectory;
+        string backups = Path.Combine(Path.GetTempPath(), "jalvinix-example");
+        Directory.CreateDirectory(backups);
+
+        // SharePoint's setup leaves its version here.
+        Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\15.0").SetValue("Version", "15.0.0.4420");
+
+        SharePointFarm farm = new SharePointFarm();
+        farm.setResourcePath(here, "en");
+        farm.setLogFilePath(backups);
+
+        foreach (WebApplicationEntity app in farm.getFarmWebServices())
+            Console.WriteLine("web application {0} at {1}", app.Name, app.Url);
+        foreach (SiteCollectionEntity site in farm.getFarmSiteCollections("portal:80"))
+            Console.WriteLine("site collection {0}", site.SiteCollectionRelativeURL);
+        foreach (WebEntity web in farm.getFarmSiteWebs("portal:80/_root_site_"))
+            Console.WriteLine("web {0} ({1})", web.WebRelativeURL, web.WebName);
+        foreach (WebEntity web in farm.getFarmSubsiteWebs("portal:80/_root_site_", "/_root_site_/hr"))
+            Console.WriteLine("subsite {0} ({1})", web.WebRelativeURL, web.WebName);
+        foreach (ListEntity list in farm.getFarmLists("portal:80/_root_site_", "/_root_site_"))
+            Console.WriteLine("list {0}", list.ListTitle);
+        foreach (ListItemEntity item in farm.getFarmListItems("portal:80/_root_site_", "/_root_site_", "Documents"))
+            Console.WriteLine("item {0} modified by {1}", item.listName, item.ListItemModifiedBy);
+        Console.WriteLine("site of /_root_site_/hr/team: " + farm.getFarmSiteNameFromWebName("portal:80/_root_site_/hr/team"));
+        SharePointVersion version = farm.getSharePointVersion();
+        Console.WriteLine("farm version {0}.{1}.{2}.{3}", version.verMajor, version.verMinor, version.buildNo, version.revision);
+        version = farm.getSharePointVersionFromRegistry();
+        Console.WriteLine("registry version {0}.{1} build {2}, object model {3}", version.verMajor, version.verMinor, version.buildNo, farm.GetDLLVersion());
+
+        Console.WriteLine(farm.BackupSite("portal:80/sites/projects", backups, "projects.bak"));
+        Console.WriteLine(farm.BackupWeb("portal:80/_root_site_", "/_root_site_/hr", backups, "hr.cmp"));
+        Console.WriteLine(farm.BackupList("portal:80/_root_site_", "/_root_site_", "Documents", backups, "documents.cmp"));
+        Console.WriteLine(farm.BackupListItem("portal:80/_root_site_", "/_root_site_", "Documents", "2026/plan.docx", backups, "plan.cmp"));
+
+        Console.WriteLine(farm.RestoreListItem("portal:80/_root_site_", "/_root_site_", "Documents", "2026/plan.docx", backups, "plan.cmp", false));
+        Console.WriteLine(farm.RestoreListItem("portal:80/_root_site_", "/_root_site_", "Documents", "2026/plan.docx", backups, "plan.cmp", true));
+        Console.WriteLine(farm.RestoreFullList("portal:80/_root_site_", "/_root_site_", "Documents", backups, "documents.cmp", true));
+        Console.WriteLine(farm.RestoreSiteWeb("portal:80/_root_site_", "/_root_site_/hr", backups, "hr.cmp", true));
+        Console.WriteLine(farm.RestoreSite("portal:80/sites/projects", backups, "projects.bak", true));
+        Console.WriteLine(farm.RestoreSite("portal:80/sites/archive", backups, "projects.bak", false));
+        foreach (SiteCollectionEntity site in farm.getFarmSiteCollections("portal:80"))
+            Console.WriteLine("site collection {0}", site.SiteCollectionRelativeURL);
+        foreach (ListItemEntity item in farm.getFarmListItems("portal:80/_root_site_", "/_root_site_", "Documents"))
+            Console.WriteLine("item {0} modified by {1}", item.listName, item.ListItemModifiedBy);
+    }
+}
