@@ -53,5 +53,21 @@ class Program
             Console.WriteLine("site collection {0}", site.SiteCollectionRelativeURL);
         foreach (ListItemEntity item in farm.getFarmListItems("portal:80/_root_site_", "/_root_site_", "Documents"))
             Console.WriteLine("item {0} modified by {1}", item.listName, item.ListItemModifiedBy);
+
+        // Farm configuration: the worker checks the farm, the user and the backup folder, then
+        // backs up; the host polls until the worker ends.
+        Controller controller = new Controller();
+        controller.setResourcePath(here, "en");
+        controller.InitFarmConfigBackupValidation("CONTOSO", Environment.UserName, "", true, Path.Combine(backups, "farm"));
+        while (!controller.ReturnStatusBackGround())
+            System.Threading.Thread.Sleep(100);
+        Console.WriteLine("backup checks:\n" + controller.ReportProgress());
+        Console.WriteLine("backup checks result: " + controller.ReturnFinalStatus());
+
+        // What the worker runs once the checks pass.
+        new SharePointFarmConfigBackup().ExecuteFarmBackup(Path.Combine(backups, "farm"), true);
+        Console.WriteLine("farm configuration backup: " + controller.ReturnFinalStatus());
+        new SharePointFarmConfigRestore().RestoreFarmConfig(Path.Combine(backups, "farm"), true, true);
+        Console.WriteLine("farm configuration restore: " + controller.ReturnFinalStatus());
     }
 }
