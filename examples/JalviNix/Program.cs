@@ -69,5 +69,35 @@ class Program
         Console.WriteLine("farm configuration backup: " + controller.ReturnFinalStatus());
         new SharePointFarmConfigRestore().RestoreFarmConfig(Path.Combine(backups, "farm"), true, true);
         Console.WriteLine("farm configuration restore: " + controller.ReturnFinalStatus());
+
+        // A detached content database: browse it and restore from it into the farm.
+        UnattachedDatabaseConnect detached = new UnattachedDatabaseConnect();
+        string portal = detached.CheckWebApplicationExistance("http://portal/");
+        Console.WriteLine("web application: " + portal);
+        Console.WriteLine(detached.InitializeUnattachedDatabaseConnect("SQL01", "WSS_Content_Old", false, "sa", "secret", Path.Combine(backups, "export"), "", false, "en", here));
+        SiteCollectionEntity projects = detached.GetSiteCollections()[0];
+        WebEntity projectsWeb = detached.GetWebs(projects.SiteCollectionRelativeURL)[0];
+        WebEntity archive = detached.GetWebs(projects.SiteCollectionRelativeURL)[1];
+        ListEntity announcements = detached.GetLists(projectsWeb.WebRelativeURL, projects.SiteCollectionRelativeURL)[0];
+        Console.WriteLine("detached site {0}: webs {1}, {2}; list {3}", projects.SiteCollectionRelativeURL, projectsWeb.WebRelativeURL, archive.WebRelativeURL, announcements.ListTitle);
+        ListItemEntity[] items = detached.GetListItems(projects.SiteCollectionRelativeURL, projectsWeb.WebRelativeURL, announcements.ListGuid);
+        foreach (ListItemEntity item in items)
+            Console.WriteLine("detached item {0} modified by {1}", item.listName, item.ListItemModifiedBy);
+        ListFieldEntity priority = detached.GetListFields(projects.SiteCollectionRelativeURL, projectsWeb.WebRelativeURL, announcements.ListGuid)[1];
+        Console.WriteLine("detached field " + priority.DisplayText);
+
+        string export = Path.Combine(backups, "export");
+        Console.WriteLine(detached.RestoreListField(priority, announcements, projectsWeb, projects, portal));
+        Console.WriteLine(detached.RestoreListItem(items[0], announcements, projectsWeb, projects, portal, false, export, "item.cmp"));
+        Console.WriteLine(detached.RestoreListItem(items[0], announcements, projectsWeb, projects, portal, true, export, "item.cmp"));
+        Console.WriteLine(detached.RestoreListItem(items[1], announcements, projectsWeb, projects, portal, false, export, "item2.cmp"));
+        Console.WriteLine(detached.RestoreWeb(archive, projects, portal, false, export, "archive.cmp", false));
+        Console.WriteLine(detached.RestoreFullList(detached.GetLists(archive.WebRelativeURL, projects.SiteCollectionRelativeURL)[0], archive, projects, portal, true, export, "tasks.cmp", true));
+        Console.WriteLine(detached.RestoreSite(detached.GetSiteCollections()[1], portal, true, export, "old.bak", false));
+        foreach (SiteCollectionEntity site in farm.getFarmSiteCollections("portal:80"))
+            Console.WriteLine("site collection {0}", site.SiteCollectionRelativeURL);
+        foreach (ListItemEntity item in farm.getFarmListItems("portal:80/sites/projects", "/sites/projects", "Announcements"))
+            Console.WriteLine("farm item {0} modified by {1}", item.listName, item.ListItemModifiedBy);
+        detached.Close(false);
     }
 }

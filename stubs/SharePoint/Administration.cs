@@ -256,7 +256,7 @@ namespace Microsoft.SharePoint.Administration
             return db;
         }
 
-        public SPSiteCollection Sites { get { return new SPSiteCollection(root, (string)root.Attribute("Url"), null, this); } }
+        public SPSiteCollection Sites { get { return new SPSiteCollection(root, new Uri((string)root.Attribute("Url")).GetLeftPart(UriPartial.Authority), null, this); } }
         public int CurrentSiteCount { get { return root.Elements("Site").Count(); } }
         public string DatabaseConnectionString { get; private set; }
 
