@@ -159,6 +159,23 @@ namespace JalviNix
 
 
 
+        /// <summary>
+        /// Writes values of any type side by side; an array's elements are joined with commas.
+        /// </summary>
+        public static void Trace(params object[] msgs)
+        {
+            if (!checkTrace())
+            {
+                return;
+            }
+            string text = string.Empty;
+            foreach (object msg in msgs)
+            {
+                text += msg is System.Array ? string.Join(",", System.Linq.Enumerable.Cast<object>((System.Array)msg)) : Convert.ToString(msg);
+            }
+            AddText(text);
+        }
+
         public static void Trace(string msg, System.Exception ex)
         {
             if (!checkTrace())

@@ -68,7 +68,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public ServiceResponseException(string message) : base(message) { }
     }
 
-    public class ExchangeService
+    public partial class ExchangeService
     {
         public ExchangeService() : this(ExchangeVersion.Exchange2013_SP1) { }
 

@@ -4,6 +4,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
+using System.Xml.Linq;
 using Microsoft.Exchange.WebServices.Data;
 
 namespace ExchangeStandIn
@@ -31,6 +33,37 @@ namespace ExchangeStandIn
         public readonly string DisplayName;
         public readonly string Database;
         public readonly MailFolder Root;
+
+        public Guid Guid = Guid.NewGuid();
+
+        /// <summary>A mailbox of an organization or EDB file: Address, DisplayName, Guid, folders and items.</summary>
+        public static Mailbox Load(Organization org, XElement e, string database)
+        {
+            Mailbox mailbox = new Mailbox(org, (string)e.Attribute("Address"), (string)e.Attribute("DisplayName"), database);
+            if (e.Attribute("Guid") != null)
+                mailbox.Guid = (Guid)e.Attribute("Guid");
+            LoadFolders(mailbox.Folder(WellKnownFolderName.MsgFolderRoot), e);
+            return mailbox;
+        }
+
+        private static void LoadFolders(MailFolder parent, XElement element)
+        {
+            foreach (XElement e in element.Elements("Folder"))
+            {
+                string name = (string)e.Attribute("Name");
+                MailFolder folder = parent.Folders.FirstOrDefault(f => f.Name == name) ?? parent.AddFolder(name, null);
+                foreach (XElement i in e.Elements("Item"))
+                    folder.AddItem(new MailItem
+                    {
+                        Subject = (string)i.Attribute("Subject"), From = (string)i.Attribute("From"),
+                        To = (string)i.Attribute("To"), Cc = (string)i.Attribute("Cc"), Bcc = (string)i.Attribute("Bcc"),
+                        Body = (string)i.Element("Body") ?? "", Importance = (string)i.Attribute("Importance") ?? "Normal",
+                        Received = (DateTime?)i.Attribute("Received") ?? DateTime.Now,
+                        Attachments = i.Elements("Attachment").Select(a => new MailAttachment((string)a.Attribute("Name"), Encoding.UTF8.GetBytes(a.Value))).ToList()
+                    });
+                LoadFolders(folder, e);
+            }
+        }
 
         public Mailbox(Organization org, string address, string displayName, string database)
         {
@@ -176,12 +209,25 @@ namespace ExchangeStandIn
         public string Subject;
         public string From;
         public string To;
+        public string Cc;
+        public string Bcc;
         public string Body = "";
+        public string Importance = "Normal";
         public DateTime Received = DateTime.Now;
+        public List<MailAttachment> Attachments = new List<MailAttachment>();
         public DateTime LastModified = DateTime.Now;
         public string InternetMessageId = "<" + Guid.NewGuid().ToString("N") + "@standin>";
 
-        public int Size { get { return 200 + (Subject ?? "").Length + (Body ?? "").Length; } }
+        public int Size { get { return 200 + (Subject ?? "").Length + (Body ?? "").Length + Attachments.Sum(a => a.Content.Length); } }
+
+        /// <summary>A copy with a new id, as a store makes when content is copied into it.</summary>
+        public MailItem Clone()
+        {
+            MailItem copy = (MailItem)MemberwiseClone();
+            copy.Id = Guid.NewGuid().ToString("N");
+            copy.Attachments = new List<MailAttachment>(Attachments);
+            return copy;
+        }
 
         /// <summary>Changes the subject (a Modified event).</summary>
         public void Update(string subject)
@@ -208,8 +254,7 @@ namespace ExchangeStandIn
         /// <summary>Copies the item into a folder (a Copied event naming the original).</summary>
         public MailItem CopyTo(MailFolder target)
         {
-            MailItem copy = (MailItem)MemberwiseClone();
-            copy.Id = Guid.NewGuid().ToString("N");
+            MailItem copy = Clone();
             target.AddItem(copy);
             target.Mailbox.RaiseItem(EventType.Copied, copy, target, Id, Parent);
             return copy;
@@ -220,6 +265,18 @@ namespace ExchangeStandIn
         {
             lock (Organization.Sync) Parent.Items.Remove(this);
             Parent.Mailbox.RaiseItem(EventType.Deleted, this, Parent);
+        }
+    }
+
+    public class MailAttachment
+    {
+        public readonly string Name;
+        public readonly byte[] Content;
+
+        public MailAttachment(string name, byte[] content)
+        {
+            Name = name;
+            Content = content;
         }
     }
 }

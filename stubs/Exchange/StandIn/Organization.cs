@@ -1,7 +1,11 @@
 // Stand-in for an Exchange organization (a plain stand-in for the server, which can't run here).
-// It reads servers, users with passwords, impersonation rights, databases and mailboxes with
-// their folders and items from the XML file named by EXCHANGE_STANDIN_ORG, keeps them in memory,
-// and raises the notification events that open streaming subscriptions deliver.
+// It reads the XML file named by EXCHANGE_STANDIN_ORG, keeps it in memory, and raises the
+// notification events that open streaming subscriptions deliver. The file's root <Organization>
+// holds <Server Name Version EwsUrl/>, <AcceptedDomain Name/>, <User Name Domain Password Address
+// Impersonation="true|false" RoleGroups="group;group"/>, <Database Name Server [Recovery]/> and
+// <Mailbox Address DisplayName Database [Guid]> with nested <Folder Name> elements (created below
+// the top of the mailbox, beside its well-known folders) holding <Item Subject From To Cc Bcc
+// Received Importance> with <Body> and <Attachment Name>text</Attachment>.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,27 +17,30 @@ namespace ExchangeStandIn
     public class Organization
     {
         private static Organization current;
+        private static string currentPath;
         internal static readonly object Sync = new object();
 
         public List<StandInServer> Servers = new List<StandInServer>();
+        public List<string> AcceptedDomains = new List<string>();
         public List<StandInUser> Users = new List<StandInUser>();
         public List<StandInDatabase> Databases = new List<StandInDatabase>();
         public List<Mailbox> Mailboxes = new List<Mailbox>();
         internal List<StreamingSubscription> Subscriptions = new List<StreamingSubscription>();
 
-        /// <summary>The organization read from the file named by EXCHANGE_STANDIN_ORG.</summary>
+        /// <summary>The organization read from the file named by EXCHANGE_STANDIN_ORG, read again when it names another.</summary>
         public static Organization Current
         {
             get
             {
                 lock (Sync)
                 {
-                    if (current == null)
+                    string path = Environment.GetEnvironmentVariable("EXCHANGE_STANDIN_ORG");
+                    if (string.IsNullOrEmpty(path))
+                        throw new InvalidOperationException("EXCHANGE_STANDIN_ORG names no organization file.");
+                    if (current == null || path != currentPath)
                     {
-                        string path = Environment.GetEnvironmentVariable("EXCHANGE_STANDIN_ORG");
-                        if (string.IsNullOrEmpty(path))
-                            throw new InvalidOperationException("EXCHANGE_STANDIN_ORG names no organization file.");
                         current = Load(XDocument.Load(path).Root);
+                        currentPath = path;
                     }
                     return current;
                 }
@@ -45,39 +52,22 @@ namespace ExchangeStandIn
             Organization org = new Organization();
             foreach (XElement e in root.Elements("Server"))
                 org.Servers.Add(new StandInServer { Name = (string)e.Attribute("Name"), Version = (string)e.Attribute("Version"), EwsUrl = (string)e.Attribute("EwsUrl") });
+            foreach (XElement e in root.Elements("AcceptedDomain"))
+                org.AcceptedDomains.Add((string)e.Attribute("Name"));
             foreach (XElement e in root.Elements("User"))
                 org.Users.Add(new StandInUser
                 {
                     Name = (string)e.Attribute("Name"), Domain = (string)e.Attribute("Domain") ?? "",
                     Password = (string)e.Attribute("Password"), Address = (string)e.Attribute("Address"),
-                    Impersonation = (bool?)e.Attribute("Impersonation") ?? false
+                    Impersonation = (bool?)e.Attribute("Impersonation") ?? false,
+                    RoleGroups = ((string)e.Attribute("RoleGroups") ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList()
                 });
             foreach (XElement e in root.Elements("Database"))
-                org.Databases.Add(new StandInDatabase { Name = (string)e.Attribute("Name"), Server = (string)e.Attribute("Server") });
+                org.Databases.Add(new StandInDatabase { Name = (string)e.Attribute("Name"), Server = (string)e.Attribute("Server"),
+                    Recovery = (bool?)e.Attribute("Recovery") ?? false, Mounted = !((bool?)e.Attribute("Recovery") ?? false) });
             foreach (XElement e in root.Elements("Mailbox"))
-            {
-                Mailbox mailbox = new Mailbox(org, (string)e.Attribute("Address"), (string)e.Attribute("DisplayName"), (string)e.Attribute("Database"));
-                org.Mailboxes.Add(mailbox);
-                LoadFolders(mailbox.Folder(WellKnownFolderName.MsgFolderRoot), e);
-            }
+                org.Mailboxes.Add(ExchangeStandIn.Mailbox.Load(org, e, (string)e.Attribute("Database")));
             return org;
-        }
-
-        private static void LoadFolders(MailFolder parent, XElement element)
-        {
-            foreach (XElement e in element.Elements("Folder"))
-            {
-                string name = (string)e.Attribute("Name");
-                MailFolder folder = parent.Folders.FirstOrDefault(f => f.Name == name) ?? parent.AddFolder(name, null);
-                foreach (XElement i in e.Elements("Item"))
-                    folder.AddItem(new MailItem
-                    {
-                        Subject = (string)i.Attribute("Subject"), From = (string)i.Attribute("From"),
-                        To = (string)i.Attribute("To"), Body = (string)i.Element("Body") ?? "",
-                        Received = (DateTime?)i.Attribute("Received") ?? DateTime.Now
-                    });
-                LoadFolders(folder, e);
-            }
         }
 
         public Mailbox Mailbox(string address)
@@ -140,11 +130,18 @@ namespace ExchangeStandIn
         public string Password;
         public string Address;
         public bool Impersonation;
+        public List<string> RoleGroups = new List<string>();
     }
 
     public class StandInDatabase
     {
         public string Name;
         public string Server;
+        public bool Recovery;
+        public string EdbFilePath;
+        public string LogFolderPath;
+        public bool Mounted;
+        /// <summary>The mailboxes a mounted recovery database holds, read from its EDB file.</summary>
+        public List<Mailbox> Content = new List<Mailbox>();
     }
 }
