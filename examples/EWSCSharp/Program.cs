@@ -26,6 +26,7 @@ class Program
         inbox.Deliver(new MailItem { Subject = "Budget 2027", From = "bob@contoso.local", To = "alice@contoso.local", Body = "Figures attached." });
         MailFolder archive = inbox.CreateFolder("Archive");
         inbox.Folders.Find(f => f.Name == "Projects").Items[0].MoveTo(archive);
+        inbox.Folders.Find(f => f.Name == "Projects").CopyTo(archive);
         Thread.Sleep(1500);
 
         Organization.Current.DropConnections();

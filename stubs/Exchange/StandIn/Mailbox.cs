@@ -175,6 +175,18 @@ namespace ExchangeStandIn
             Mailbox.RaiseFolder(EventType.Moved, this, target, Id, oldParent);
         }
 
+        /// <summary>Copies this folder and what it holds under another one (a Copied event naming the original).</summary>
+        public MailFolder CopyTo(MailFolder target)
+        {
+            MailFolder copy = target.AddFolder(Name, null);
+            foreach (MailItem item in Items.ToList())
+                copy.AddItem(item.Clone());
+            foreach (MailFolder folder in Folders.ToList())
+                folder.CopyTo(copy);
+            Mailbox.RaiseFolder(EventType.Copied, copy, target, Id, Parent);
+            return copy;
+        }
+
         /// <summary>Deletes this folder and what it holds (a Deleted folder event).</summary>
         public void Delete()
         {
