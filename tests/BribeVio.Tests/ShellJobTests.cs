@@ -107,6 +107,10 @@ public class ShellJobTests : ExchangeTest
         Assert.Equal(Utility.GetString("Info_RDB_Corruption_Detect_Canceled"),
             Assert.Throws<Exception>(() => Controller.DetectRDBCorruption(new NewMailboxRepairRequestDetectEntity { rdbName = rdb }, new GetEventLogEntity())).Message);
         Assert.False(Controller.bCancelRDBcorruptDetectRepair);
+        Controller.bCancelRDBcorruptDetectRepair = true;
+        Assert.Equal(Utility.GetString("Info_RDB_Repair_Request_Canceled"),
+            Assert.Throws<Exception>(() => Controller.NewMailboxRepairRequest(new NewMailboxRepairRequestEntity { rdbName = rdb })).Message);
+        Assert.False(Controller.bCancelRDBcorruptDetectRepair);
 
         Controller.DisMountRDB(rdb);
         Assert.StartsWith(Utility.GetString("Exception_NewMailboxRepairRequestDetect"),

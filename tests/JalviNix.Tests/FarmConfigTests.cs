@@ -127,6 +127,18 @@ public class FarmConfigTests : FarmTest
     }
 
     [Fact]
+    public void AnotherActiveJobStopsTheBackup()
+    {
+        Guid other = SPBackupRestoreConsole.CreateBackupRestore(SPBackupRestoreSettings.GetRestoreSettings(Folder, "Overwrite"));
+        Assert.True(SPBackupRestoreConsole.SetActive(other));
+
+        new SharePointFarmConfigBackup().ExecuteFarmBackup(Folder, true);
+        Assert.Equal(Utility.GetString("Info_Backup_Is_Already_Progress"), controller.ReturnFinalStatus());
+        Assert.False(Directory.Exists(Path.Combine(Folder, "spbr0000")));
+        SPBackupRestoreConsole.Remove(other);
+    }
+
+    [Fact]
     public void ErrorCodeIsTheFirstCharacter()
     {
         Assert.False(Utility.CheckErrCode("1error"));
