@@ -15,6 +15,10 @@ public class ShellJobTests : ExchangeTest
         Assert.True(Controller.Initialize("EX01", "administrator", PASSWORD));
         Controller.Close();
         Assert.Contains("session is not open", Assert.Throws<Exception>(() => Controller.GetExchangeDomainNames()).Message);
+
+        // Without the local shell module the session is a remote one, which needs a WSMan client.
+        Environment.SetEnvironmentVariable("EXCHANGE_SHELL_MODULE", null);
+        Assert.Contains("WSMan", Assert.Throws<Exception>(() => Controller.Initialize("EX01", "administrator", PASSWORD)).Message);
     }
 
     [Fact]
