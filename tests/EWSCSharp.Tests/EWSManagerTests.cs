@@ -25,7 +25,7 @@ public class EWSManagerTests : IDisposable
         manager.setOnEvent((no, type, entity, id, messageId, subject, path, size, time) => events.Add(no + " " + type + " " + entity + " " + subject + " " + path));
         manager.setOnMessage((no, type, message, percentage) => messages.Add(type + " " + percentage + " " + message));
         manager.setOnError(no => errors.Add(no));
-        Thread.Sleep(300); // the worker threads open the queues
+        Thread.Sleep(500); // the worker threads open the queues
     }
 
     public void Dispose()
@@ -117,7 +117,7 @@ public class EWSManagerTests : IDisposable
         EWSManager unentitled = new EWSManager("eve", "secret", "TEST");
         wrong.setOnMessage((no, type, message, percentage) => messages.Add(type + " " + message));
         unentitled.setOnMessage((no, type, message, percentage) => messages.Add(type + " " + message));
-        Thread.Sleep(300);
+        Thread.Sleep(500);
 
         Assert.False(wrong.Subscribe(1, MAILBOX));
         Assert.Contains("(401) Unauthorized", NextMessage("Subscribe notification failed"));
