@@ -476,22 +476,24 @@ namespace BribeVio
                     }
                     return Folders(service, folder.Id, FolderTraversal.Shallow).Select(f => f.DisplayName).ToArray();
                 case "2":
-                    return MAIL_FOLDERS.Where(f => Exists(service, f)).Select(f => f.ToString()).ToArray();
+                    return MAIL_FOLDERS.Where(f => WellKnownFolder(service, f) != null).Select(f => f.ToString()).ToArray();
                 default:
                     throw new ArgumentException("Unknown folder scope " + sFolderScope + ".");
             }
         }
 
-        private static bool Exists(ExchangeService service, WellKnownFolderName name)
+        /// <summary>
+        /// The mailbox's well-known folder, or null when it has none.
+        /// </summary>
+        private static Folder WellKnownFolder(ExchangeService service, WellKnownFolderName name)
         {
             try
             {
-                Folder.Bind(service, name);
-                return true;
+                return Folder.Bind(service, name);
             }
             catch (ServiceResponseException)
             {
-                return false;
+                return null;
             }
         }
 
@@ -871,12 +873,16 @@ namespace BribeVio
             return nCounter;
         }
 
+        /// <summary>
+        /// Puts a copy of each e-mail into the folder sTargetFolderName of its original mailbox;
+        /// returns the number of copies.
+        /// </summary>
         public int RestoreEmailsToOriginal(EmailEntity[] arrEmailEntity, String sTargetFolderName)
         {
             int nCounter = 0;
-            foreach (EmailEntity email in arrEmailEntity)
+            foreach (IGrouping<string, EmailEntity> emails in arrEmailEntity.GroupBy(e => e.OriginalMailBox.SMTPAddress, StringComparer.OrdinalIgnoreCase))
             {
-                nCounter += RestoreEmailsToTarget(new[] { email.Id }, new[] { email.OriginalMailBox }, -1, sTargetFolderName);
+                nCounter += RestoreEmailsToTarget(emails.Select(e => e.Id).ToArray(), new[] { emails.First().OriginalMailBox }, -1, sTargetFolderName);
             }
             return nCounter;
         }
@@ -911,9 +917,10 @@ namespace BribeVio
             HashSet<string> wellKnown = new HashSet<string>();
             foreach (WellKnownFolderName name in Enum.GetValues(typeof(WellKnownFolderName)))
             {
-                if (Exists(service, name))
+                Folder folder = WellKnownFolder(service, name);
+                if (folder != null)
                 {
-                    wellKnown.Add(Folder.Bind(service, name).Id.UniqueId);
+                    wellKnown.Add(folder.Id.UniqueId);
                 }
             }
             foreach (Folder folder in Folders(service, new FolderId(WellKnownFolderName.MsgFolderRoot), FolderTraversal.Shallow))

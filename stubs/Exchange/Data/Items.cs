@@ -88,7 +88,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class Item
     {
-        internal Item(MailItem item, ExchangeService service)
+        internal Item(MailItem item)
         {
             Id = new ItemId(item.Id);
             ParentFolderId = new FolderId(item.Parent.Id);
@@ -107,7 +107,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal static Item From(MailItem item, ExchangeService service)
         {
-            return item.ItemClass.StartsWith("IPM.Note") ? new EmailMessage(item, service) : new Item(item, service);
+            return item.ItemClass.StartsWith("IPM.Note") ? new EmailMessage(item, service) : new Item(item);
         }
 
         public static Item Bind(ExchangeService service, ItemId id)
@@ -186,7 +186,7 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         private readonly ExchangeService service;
 
-        internal EmailMessage(MailItem item, ExchangeService service) : base(item, service)
+        internal EmailMessage(MailItem item, ExchangeService service) : base(item)
         {
             this.service = service;
             ExchangeStandIn.Mailbox owner = item.Parent.Mailbox;
