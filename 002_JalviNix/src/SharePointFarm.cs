@@ -635,7 +635,7 @@ namespace JalviNix
                 {
                     siteUrl = webApp.Sites[0].Url;
                     siteUrl = siteUrl.Substring(0, siteUrl.IndexOf("//") + 2);
-                    siteUrl += siteName;
+                    siteUrl += testStr == siteName ? siteName : testStr + testStr1;
                 }
 
                 string completeFile = null;

@@ -1134,7 +1134,7 @@ ref IntPtr phToken);
                                             });
                                             if (exportOnly)
                                             {
-                                                success = rm.GetString("Success_List_exported", culture);
+                                                success = rm.GetString("Success_List_Exported", culture);
                                             }
                                             else
                                             {

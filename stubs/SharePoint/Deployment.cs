@@ -1,6 +1,7 @@
 // Stand-in for SharePoint content deployment (Microsoft.SharePoint.Deployment): an export writes a
 // package file (the stand-in's own XML format) with the export objects and their descendants, and
-// an import reads one back into the live farm under each root object's TargetParentUrl. Only the
+// an import reads one back into the live farm under each root object's TargetParentUrl. Both append
+// a line for each object and one at the end to the file at LogFilePath, when it is set. Only the
 // members the project calls.
 using System;
 using System.Collections;
@@ -41,6 +42,13 @@ namespace Microsoft.SharePoint.Deployment
         public string LogFilePath { get; set; }
 
         internal string PackageFile { get { return Path.Combine(FileLocation, BaseFileName); } }
+
+        /// <summary>Appends a line to the log file at LogFilePath, when one is set.</summary>
+        internal void Log(string line)
+        {
+            if (!string.IsNullOrEmpty(LogFilePath))
+                File.AppendAllText(LogFilePath, DateTime.Now.ToString("s") + " " + line + Environment.NewLine);
+        }
     }
 
     public class SPExportSettings : SPDeploymentSettings
@@ -97,8 +105,10 @@ namespace Microsoft.SharePoint.Deployment
                 else
                     parentUrl = StandIn.PathOf(web.ServerRelativeUrl + "/" + (string)e.Parent.Attribute("Url") + "/" + ((string)e.Attribute("Folder") ?? ""));
                 package.Add(new XElement("Object", new XAttribute("Type", exportObject.Type), new XAttribute("ParentUrl", parentUrl), e));
+                settings.Log("Exported " + exportObject.Type + " " + StandIn.PathOf(exportObject.Url));
             }
             package.Save(settings.PackageFile);
+            settings.Log("Export completed: " + package.Elements().Count() + " object(s) written to " + settings.PackageFile);
         }
 
         public void Dispose() { }
@@ -180,7 +190,9 @@ namespace Microsoft.SharePoint.Deployment
                     e.SetAttributeValue("Id", StandIn.NextItemId(parent));
                     parent.Add(e);
                 }
+                settings.Log("Imported " + root.Type + " " + StandIn.PathOf(parentUrl + "/" + ((string)e.Attribute("Name") ?? (string)e.Attribute("Url"))));
             }
+            settings.Log("Import completed: " + roots.Count + " object(s) read from " + settings.PackageFile);
         }
 
         private static void Replace(XElement parent, XElement e, string key)

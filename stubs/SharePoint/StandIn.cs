@@ -114,10 +114,14 @@ namespace Microsoft.SharePoint
             });
         }
 
-        /// <summary>The deepest site of a collection that holds path, or null.</summary>
+        /// <summary>
+        /// The deepest site of a collection that holds path, or null. A path under the managed
+        /// path /sites/ lies only in a site collection below /sites/, never in the root one.
+        /// </summary>
         internal static SPSite SiteOf(SPSiteCollection sites, string path)
         {
-            return sites.OrderByDescending(s => s.ServerRelativeUrl.Length).FirstOrDefault(s => IsUnder(path, s.ServerRelativeUrl));
+            string managedPath = path.StartsWith("/sites/") ? "/sites/" : "/";
+            return sites.OrderByDescending(s => s.ServerRelativeUrl.Length).FirstOrDefault(s => IsUnder(path, s.ServerRelativeUrl) && s.ServerRelativeUrl.StartsWith(managedPath));
         }
 
         /// <summary>The deepest web of a site that holds path, or null.</summary>

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using JalviNix;
 using Microsoft.SharePoint;
 using Microsoft.Win32;
@@ -78,6 +80,19 @@ public class SharePointFarmTests : FarmTest
     }
 
     [Fact]
+    public void RootSiteCollectionIsRestoredAtTheRootUrl()
+    {
+        string farmFile = Path.Combine(Folder, "farm.xml");
+        XElement farmXml = XElement.Load(farmFile);
+        farmXml.Descendants("Site").First(s => (string)s.Parent.Attribute("Name") == "SharePoint - 80" && (string)s.Attribute("Url") == "/").Remove();
+        farmXml.Save(farmFile);
+        farm.BackupSite("portal:80/sites/projects", Folder, "projects.bak");
+
+        Assert.StartsWith("2", farm.RestoreSite(ROOT, Folder, "projects.bak", false));
+        Assert.Equal("Projects", new SPSite("http://portal/").RootWeb.Title);
+    }
+
+    [Fact]
     public void WebBackupRestoresTheWebWithItsContent()
     {
         Assert.StartsWith("2", farm.BackupWeb(ROOT, "/_root_site_/hr", Folder, "hr.cmp"));
@@ -91,11 +106,18 @@ public class SharePointFarmTests : FarmTest
     [Fact]
     public void ListBackupRestoresItsItems()
     {
+        string log = Path.Combine(Folder, "deployment.log");
+        farm.setLogFilePath(log);
         Assert.StartsWith("2", farm.BackupList(ROOT, "/_root_site_", "Documents", Folder, "docs.cmp"));
         Documents.Items[0].Delete();
 
         Assert.StartsWith("2", farm.RestoreFullList(ROOT, "/_root_site_", "Documents", Folder, "docs.cmp", true));
         Assert.Equal(2, farm.getFarmListItems(ROOT, "/_root_site_", "Documents").Length);
+        string[] lines = File.ReadAllLines(log);
+        Assert.Equal(4, lines.Length);
+        Assert.EndsWith("Exported List /Shared Documents", lines[0]);
+        Assert.EndsWith("Imported List /Shared Documents", lines[2]);
+        Assert.Contains("Import completed", lines[3]);
     }
 
     [Fact]

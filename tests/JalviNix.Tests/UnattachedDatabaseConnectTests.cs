@@ -102,12 +102,18 @@ public class UnattachedDatabaseConnectTests : FarmTest
         SiteCollectionEntity old = detached.GetSiteCollections()[1];
         old.SiteCollectionRelativeURL = "sites/old";
 
-        Assert.Equal(Utility.GetString("Info_Site_Collection_Overwrite"), detached.RestoreSite(old, PORTAL, false, export, "old.bak", false));
-        Assert.Equal(Utility.GetString("Success_Site_Collection_Exported"), detached.RestoreSite(old, PORTAL, true, export, "old.bak", true));
+        LiveAnnouncements.Items[0].Delete();
+
+        Assert.Equal(Utility.GetString("Info_Site_Collection_Overwrite"), detached.RestoreSite(Projects, PORTAL, false, export, "projects.bak", false));
+        Assert.Equal(Utility.GetString("Success_Site_Collection_Restored"), detached.RestoreSite(Projects, PORTAL, true, export, "projects.bak", false));
+        Assert.Equal(2, LiveAnnouncements.Items.Count);
+
+        Assert.Equal(Utility.GetString("Success_Site_Collection_Exported"), detached.RestoreSite(old, PORTAL, false, export, "old.bak", true));
         Assert.True(File.Exists(Path.Combine(export, "old.bak")));
         Assert.Null(new SPSite("http://portal/").WebApplication.Sites["/sites/old"]);
 
-        Assert.Equal(Utility.GetString("Success_Site_Collection_Restored"), detached.RestoreSite(old, PORTAL, true, export, "old.bak", false));
+        // A site collection the farm lacks is restored without asking to overwrite.
+        Assert.Equal(Utility.GetString("Success_Site_Collection_Restored"), detached.RestoreSite(old, PORTAL, false, export, "old.bak", false));
         Assert.Equal("report.docx", new SPSite("http://portal/sites/old").RootWeb.Lists["Documents"].Items[0].Name);
     }
 
@@ -137,6 +143,19 @@ public class UnattachedDatabaseConnectTests : FarmTest
         Assert.Equal(Utility.GetString("Success_Item_Imported"), detached.RestoreFullList(Announcements, ProjectsWeb, Projects, PORTAL, true, export, "list.cmp", false));
         Assert.Equal(2, LiveAnnouncements.Items.Count);
         Assert.Equal(SPFile.SPCheckOutType.None, LiveAnnouncements.Items.Single(i => i.Name == "2_.000").File.CheckOutType);
+    }
+
+    [Fact]
+    public void ListTheFarmLacksIsExportedOnlyWhenAsked()
+    {
+        string file = Path.Combine(databases, "SQL01_WSS_Content_Old.xml");
+        XElement db = XElement.Load(file);
+        db.Descendants("List").First().SetAttributeValue("Title", "News");
+        db.Save(file);
+        Connect();
+
+        Assert.Equal(Utility.GetString("Success_List_Exported"), detached.RestoreFullList(Announcements, ProjectsWeb, Projects, PORTAL, true, export, "news.cmp", true));
+        Assert.True(File.Exists(Path.Combine(export, "news.cmp")));
     }
 
     [Fact]
