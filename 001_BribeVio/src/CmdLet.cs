@@ -74,7 +74,15 @@ namespace BribeVio
                 state.ImportPSModule(new[] { module });
                 runspace = RunspaceFactory.CreateRunspace(state);
                 runspace.Open();
-                Run(CmdLetName.Get_ExchangeServer, "Identity", sServerName);
+                try
+                {
+                    Run(CmdLetName.Get_ExchangeServer, "Identity", sServerName);
+                }
+                catch
+                {
+                    Close();
+                    throw;
+                }
             }
             return runspace.RunspaceStateInfo.State == RunspaceState.Opened;
         }
@@ -608,7 +616,8 @@ namespace BribeVio
         public string SearchRecoveryDB(SearchRecoveryDBEntity search, string sFolder)
         {
             MailBoxCollection sources = search.getSourceMailboxesEntity();
-            Run(CmdLetName.New_MailboxSearch, "Name", sFolder, "SourceMailboxes", sources.getSMTPAddresses() ?? sources.getMailBoxes(),
+            Run(CmdLetName.New_MailboxSearch, "Name", sFolder, "SourceMailboxes", (sources.getSMTPAddresses() != null && sources.getSMTPAddresses().Length > 0)
+                ? sources.getSMTPAddresses() : sources.getMailBoxes(),
                 "TargetMailbox", SpecialMailBox.DefaultDiscoverySearchMailboxDisplayName, "SearchQuery", BuildQuery(search));
             Run(CmdLetName.Start_MailboxSearch, "Identity", sFolder);
             while (true)

@@ -55,6 +55,11 @@ public class SearchTests : ExchangeTest
     {
         Assert.Equal("Case 7", Controller.SearchRecoveryDBToFolder(Search("Budget", s => s.setSubject("lunch")), "Case 7"));
         Assert.Equal("Lunch", Controller.GetEmailsFromSearchResults("Case 7").Single().getSubject());
+
+        // A host that fills only the mailbox names passes an empty address array.
+        SearchRecoveryDBEntity byName = Search("Budget", s => s.setSubject("lunch"));
+        byName.getSourceMailboxesEntity().setSMTPAddresses(new string[0]);
+        Assert.Equal("Lunch", Controller.GetEmailsFromSearchResults(Controller.SearchRecoveryDBToFolder(byName, "Case 8")).Single().getSubject());
     }
 
     [Fact]

@@ -12,6 +12,7 @@ public class ShellJobTests : ExchangeTest
     public void SessionNeedsAKnownServerAndEndsWithClose()
     {
         Assert.Contains("couldn't be found", Assert.Throws<Exception>(() => Controller.Initialize("EX99", "administrator", PASSWORD)).Message);
+        Assert.Contains("session is not open", Assert.Throws<Exception>(() => Controller.GetExchangeDomainNames()).Message);
         Assert.True(Controller.Initialize("EX01", "administrator", PASSWORD));
         Controller.Close();
         Assert.Contains("session is not open", Assert.Throws<Exception>(() => Controller.GetExchangeDomainNames()).Message);
