@@ -604,6 +604,14 @@ namespace BribeVio
             }
         }
 
+        /// <summary>
+        /// The SMTP addresses of the mailboxes, or null when there are none.
+        /// </summary>
+        private static string[] SMTPAddresses(MailBoxCollection sources)
+        {
+            return (sources != null && sources.getSMTPAddresses() != null && sources.getSMTPAddresses().Length > 0) ? sources.getSMTPAddresses() : null;
+        }
+
         public string SearchRecoveryDB(SearchRecoveryDBEntity search)
         {
             return SearchRecoveryDB(search, search.getIdentity());
@@ -616,8 +624,7 @@ namespace BribeVio
         public string SearchRecoveryDB(SearchRecoveryDBEntity search, string sFolder)
         {
             MailBoxCollection sources = search.getSourceMailboxesEntity();
-            Run(CmdLetName.New_MailboxSearch, "Name", sFolder, "SourceMailboxes", (sources.getSMTPAddresses() != null && sources.getSMTPAddresses().Length > 0)
-                ? sources.getSMTPAddresses() : sources.getMailBoxes(),
+            Run(CmdLetName.New_MailboxSearch, "Name", sFolder, "SourceMailboxes", SMTPAddresses(sources) ?? sources.getMailBoxes(),
                 "TargetMailbox", SpecialMailBox.DefaultDiscoverySearchMailboxDisplayName, "SearchQuery", BuildQuery(search));
             Run(CmdLetName.Start_MailboxSearch, "Identity", sFolder);
             while (true)
@@ -843,9 +850,8 @@ namespace BribeVio
         {
             string mailbox = search.getRecoveryMailboxName();
             ExchangeService service = Service(mailbox);
-            MailBoxCollection sources = search.getSourceMailboxesEntity();
-            MailBoxEntity original = (sources != null && sources.getSMTPAddresses() != null && sources.getSMTPAddresses().Length > 0)
-                ? Mailbox(sources.getSMTPAddresses()[0]) : Mailbox(mailbox);
+            string[] addresses = SMTPAddresses(search.getSourceMailboxesEntity());
+            MailBoxEntity original = addresses != null ? Mailbox(addresses[0]) : Mailbox(mailbox);
             List<EmailEntity> emails = ReadEmails(service, ResultFolder(service, mailbox, sFolderName), BuildQuery(search), iAttachmentStatus, original);
             sResultsMailbox = mailbox;
             return emails.ToArray();
@@ -859,6 +865,7 @@ namespace BribeVio
         public int RestoreEmailsToTarget(String[] arrMailID, MailBoxEntity[] sTargetMailbox, int nTopFolderId, String sTargetFolderName)
         {
             ExchangeService source = Service(sResultsMailbox ?? DiscoveryMailbox());
+            List<MimeContent> contents = arrMailID.Select(id => EmailMessage.Bind(source, new ItemId(id)).MimeContent).ToList();
             int nCounter = 0;
             foreach (MailBoxEntity target in sTargetMailbox)
             {
@@ -871,10 +878,10 @@ namespace BribeVio
                     folder.DisplayName = sTargetFolderName;
                     folder.Save(parent);
                 }
-                foreach (string id in arrMailID)
+                foreach (MimeContent content in contents)
                 {
                     EmailMessage copy = new EmailMessage(service);
-                    copy.MimeContent = EmailMessage.Bind(source, new ItemId(id)).MimeContent;
+                    copy.MimeContent = content;
                     copy.Save(folder.Id);
                     nCounter++;
                 }
