@@ -222,8 +222,8 @@ namespace BribeVio
             try
             {
                 statusMessage = "";
-                // When bIsNewFolder is false, neither field is touched and the result is whatever
-                // validationFlag held from the previous call.
+                // An existing folder needs no name, so only a new one can fail.
+                validationFlag = true;
                 if (bIsNewFolder)
                 {
                     if (sTargetFolderName == "")
@@ -643,7 +643,7 @@ namespace BribeVio
                             for (int i = 0; i < arraymailTo.Length; i++)
                             {
                                 // Validate the Sender-To  mail address.
-                                if (!isValidEmail(arraymailTo[i]))
+                                if (!isValidEmail(arraymailTo[i].Trim()))
                                 {
                                     statusMessage = Utility.GetString("Error_Email_Invaild");
                                     sStatus = "error";
@@ -700,7 +700,7 @@ namespace BribeVio
                             for (int i = 0; i < arraymailFrom.Length; i++)
                             {
                                 // Validate the Sender-From  mail address.
-                                if (!isValidEmail(arraymailFrom[i]))
+                                if (!isValidEmail(arraymailFrom[i].Trim()))
                                 {
                                     statusMessage = Utility.GetString("Error_Email_Invaild");
                                     validationFlag = false;
@@ -1341,7 +1341,7 @@ namespace BribeVio
                 {
                     throw new Exception(Utility.GetString("Info_RDB_Corruption_Detect_Canceled"));
                 }
-                else if (ex.Message == "New mailbox repair detection request failed.")
+                else if (ex.Message.Contains("New mailbox repair detection request failed."))
                 {
                     throw new Exception(Utility.GetString("Error_Newmailbox_Detection_Request_Failed"));
                 }

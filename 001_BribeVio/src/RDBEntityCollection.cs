@@ -22,12 +22,11 @@ namespace BribeVio
         }
 
         /// <summary>
-        /// The cast throws InvalidCastException unless the array really is a RecoveryDBEntity[]. An
-        /// array of other IRecoveryDBEntity types fails, while null passes.
+        /// Each element must be a RecoveryDBEntity, whatever the array's element type; null passes.
         /// </summary>
         public void setRDBEntity(IRecoveryDBEntity[] entities)
         {
-            arrRDBEntity = (RecoveryDBEntity[])entities;
+            arrRDBEntity = entities == null ? null : Array.ConvertAll(entities, e => (RecoveryDBEntity)e);
         }
 
     }

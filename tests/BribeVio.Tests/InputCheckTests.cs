@@ -35,6 +35,7 @@ public class InputCheckTests
         Fails(controller.ValidateSearchUI("", "", "bob@", day, day, ""), "Error_Email_Invaild");
         Fails(controller.ValidateSearchUI("", "", "", day.AddDays(1), day, ""), "Error_Date_Invalid");
         Assert.True(controller.ValidateSearchUI("budget", "alice@contoso.local", "bob@contoso.local,x@fabrikam.test", day, day.AddDays(1), ""));
+        Assert.True(controller.ValidateSearchUI("", "alice@contoso.local, bob@contoso.local", "bob@contoso.local, x@fabrikam.test", day, day, ""));
         Assert.True(controller.isValidEmail(""));
         Assert.False(controller.isValidEmail("a@b"));
     }
@@ -50,8 +51,16 @@ public class InputCheckTests
         Fails(controller.ValidateMailboxDBSelection(0), "Error_Mailbox_Database");
         Assert.True(controller.ValidateMailboxDBSelection(2));
         Fails(controller.ValidateNewTargetFolder(true, ""), "Error_Select_Target_Folder");
-        Assert.False(controller.ValidateNewTargetFolder(false, ""));
+        Assert.True(controller.ValidateNewTargetFolder(false, ""));
         Assert.True(controller.ValidateNewTargetFolder(true, "Recovered"));
+    }
+
+    [Fact]
+    public void RecoveryDatabasesAreSetFromAnInterfaceTypedArray()
+    {
+        RDBEntityCollection collection = new RDBEntityCollection();
+        collection.setRDBEntity(new IRecoveryDBEntity[] { new RecoveryDBEntity { sRecoveryDB = "RDB_1" } });
+        Assert.Equal("RDB_1", collection.arrRDBEntity[0].sRecoveryDB);
     }
 
     [Fact]
