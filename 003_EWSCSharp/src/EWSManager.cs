@@ -265,10 +265,13 @@ namespace EWSCSharp
         //Cleanup.
         public void Dispose()
         {
-            // This only clears the running flag. Each worker thread exits after its current
-            // TakeFirst returns, and only then closes its queue. Subscriptions are not removed
-            // here.
+            // This clears the running flag and detaches this manager from the shared listener.
+            // Each worker thread exits after its current TakeFirst returns, and only then closes
+            // its queue. Subscriptions are not removed here.
             _running = false;
+            if (_listener != null) {
+                _listener.EventReceived -= new EventListener.ListenEventHandler(_listener_EventReceived);
+            }
         }
         /// <summary>
         /// Subscribe event on target mailbox
@@ -281,9 +284,12 @@ namespace EWSCSharp
             bool bFlag = false;
 
             // An event number that is already subscribed is refused and returns false, so each
-            // number maps to at most one service.
-            if (servicePool.ContainsKey(eventNo)) {
-                return bFlag;
+            // number maps to at most one service. The pool is shared with the event worker thread,
+            // so every access to it takes its lock.
+            lock (servicePool) {
+                if (servicePool.ContainsKey(eventNo)) {
+                    return bFlag;
+                }
             }
 
             if (firstEventNo < 0) {
@@ -299,7 +305,9 @@ namespace EWSCSharp
                     // The subscription is registered with the listener and the pool only when
                     // es.Subscribe succeeded. A failed or throwing attempt leaves no entry behind.
                     _listener.AddSuscription(es._subscription.Id, eventNo);
-                    servicePool.Add(eventNo, es);
+                    lock (servicePool) {
+                        servicePool.Add(eventNo, es);
+                    }
                 }
             }
             catch (Exception ex)
@@ -318,6 +326,7 @@ namespace EWSCSharp
         {
             bool bFlag = false;
 
+            lock (servicePool) {
             if (servicePool.ContainsKey(eventNo)) {
                 try {
                     EWSService es = servicePool[eventNo];
@@ -339,6 +348,7 @@ namespace EWSCSharp
                     servicePool.Remove(eventNo);
                 }
             }
+            }
             
             return bFlag;
         } // End of unSubscribe
@@ -353,6 +363,7 @@ namespace EWSCSharp
             // Every service gets an unsubscribe attempt even after one fails. The result is true
             // only if all of them succeeded. Unlike Unsubscribe, this does not remove the ids from
             // the listener.
+            lock (servicePool) {
             foreach (EWSService es in servicePool.Values) {
                 if (! es.Unsubscribe()) {
                     bFlag = false;
@@ -360,6 +371,7 @@ namespace EWSCSharp
             }
 
             servicePool.Clear();
+            }
 
             return bFlag; 
         }
@@ -461,7 +473,10 @@ namespace EWSCSharp
             // log file.
             if (onMessage != null && messageQueue.isOpen() ) {
                 try {
-                    messageQueue.Add(new EWSMessage(firstEventNo, type, message, progressValue));
+                    // A full queue sends the message to the log file instead.
+                    if (! messageQueue.Add(new EWSMessage(firstEventNo, type, message, progressValue))) {
+                        _logger.Log(type.ToString() + " : " + message, "");
+                    }
                 }
                 catch (Exception ex) {
                     _logger.Log(type.ToString() + " : " + message + Environment.NewLine + ex.Message, "");
@@ -554,13 +569,16 @@ namespace EWSCSharp
 
             // Events for event numbers that have been unsubscribed, or that belong to another
             // manager sharing the static listener, are ignored.
+            EWSService es;
+            lock (servicePool) {
             if (! servicePool.Keys.Contains(args.EventNumber)) {
                 // Receive messages which is not related to current event number.
 
                 return;
             }
 
-            EWSService es = servicePool[args.EventNumber];
+            es = servicePool[args.EventNumber];
+            }
 
             string eItemId = "";
             string messageId = "";
