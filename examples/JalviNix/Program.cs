@@ -18,7 +18,7 @@ class Program
 
         SharePointFarm farm = new SharePointFarm();
         farm.setResourcePath(here, "en");
-        farm.setLogFilePath(backups);
+        farm.setLogFilePath(Path.Combine(backups, "deployment.log"));
 
         foreach (WebApplicationEntity app in farm.getFarmWebServices())
             Console.WriteLine("web application {0} at {1}", app.Name, app.Url);
