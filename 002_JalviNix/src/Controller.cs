@@ -52,17 +52,17 @@ namespace JalviNix
         //either success/failed so that there will be no paradox while retreiving asyn results
         public static bool statusBackGround = false;
 
-        //Static delegated instances so that we can proceed with resource cleanup accordingly after background worker complated
-        static SharePointFarmConfigBackup obj_SharePointBackup = null;
+        //Delegated instances so that we can proceed with resource cleanup accordingly after background worker complated
+        SharePointFarmConfigBackup obj_SharePointBackup = null;
         /// <summary>
-        /// These are static, so a second Controller, or a second Init on this one, replaces the
-        /// objects a running worker still uses.
+        /// These belong to this Controller, so another Controller leaves the objects of this one's
+        /// running worker alone.
         /// </summary>
-        static SharePointValidations obj_SharePointValidations = null;
-        static SharePointFarmConfigRestore obj_SharePointRestore = null;
+        SharePointValidations obj_SharePointValidations = null;
+        SharePointFarmConfigRestore obj_SharePointRestore = null;
         
         //Farmconfig backup location
-        private static string backupLoc = string.Empty;
+        private string backupLoc = string.Empty;
 
 
         /// <summary>
@@ -111,18 +111,20 @@ namespace JalviNix
                     // disposes it without setting the field to null, so later calls reuse the
                     // disposed instance.
                     bgWorkerFarmConfigBackupValidation = new BackgroundWorker();
+
+                    //Spawn the Worker thread and let GUI Main thread continue with other actions to mimic an async operations
+                    // Handlers are added with the worker, so a reused worker raises DoWork and
+                    // RunWorkerCompleted once a run.
+                    bgWorkerFarmConfigBackupValidation.DoWork += new DoWorkEventHandler(BgWorkerFarmConfigBackupValidation_DoWork);
+                    bgWorkerFarmConfigBackupValidation.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BgWorkerFarmConfigBackupValidation_RunWorkerCompleted);
                 }
 
                 //We need to monitor the backround worker instance asyn operatiosn
                 bgWorkerFarmConfigBackupValidation.WorkerReportsProgress = true;
 
-                //Spawn the Worker thread and let GUI Main thread continue with other actions to mimic an async operations
-                bgWorkerFarmConfigBackupValidation.DoWork += new DoWorkEventHandler(BgWorkerFarmConfigBackupValidation_DoWork);
-                // Handlers are added on every call, so a reused worker raises DoWork and
-                // RunWorkerCompleted once per earlier subscription.
-                bgWorkerFarmConfigBackupValidation.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BgWorkerFarmConfigBackupValidation_RunWorkerCompleted);
                 // RunWorkerAsync throws InvalidOperationException if the worker is still busy; the
                 // catch below turns that into status text.
+                statusBackGround = false;
                 bgWorkerFarmConfigBackupValidation.RunWorkerAsync();
             }
             catch (Exception e)
@@ -155,9 +157,8 @@ namespace JalviNix
 
                 if (!Utility.CheckErrCode(success))
                 {
-                    // On failure the message is concatenated with itself, so it repeats; for
-                    // example "A\n" becomes "A\nA\n\n".
-                    statusMessage = statusMessage + statusMessage + "\n";
+                    // The failed check has already put its message in front.
+                    statusMessage = statusMessage + "\n";
                 }
                 else
                 {
@@ -167,7 +168,7 @@ namespace JalviNix
                     if (!Utility.CheckErrCode(success))
                     {
                         
-                        statusMessage = statusMessage + statusMessage + "\n";
+                        statusMessage = statusMessage + "\n";
                     }
                     else
                     {
@@ -180,7 +181,7 @@ namespace JalviNix
                         if (!Utility.CheckErrCode(success))
                         {
                           
-                            statusMessage = statusMessage + statusMessage + "\n";
+                            statusMessage = statusMessage + "\n";
                         }
                         else
                         {
@@ -212,9 +213,6 @@ namespace JalviNix
             // read ReturnFinalStatus to tell which.
             try
             {
-                //Finally made the asyn operation is success, we should come out of success status  anamolies becz progress bar job is only 99% in UI
-                statusBackGround = true;
-
                 if (bgWorkerFarmConfigBackupValidation != null)
                 {
                     // The worker is disposed but the field keeps the reference, so the null check
@@ -224,6 +222,10 @@ namespace JalviNix
 
                 //Free up the space
                 ReleaseObjectMemory();
+
+                //Finally made the asyn operation is success, we should come out of success status  anamolies becz progress bar job is only 99% in UI
+                // Set after the cleanup, so a client that starts the next job at once keeps its objects.
+                statusBackGround = true;
 
             }
             catch (Exception ex)
@@ -255,14 +257,16 @@ namespace JalviNix
                 if (bgWorkerFarmConfigRestoreValidation == null)
                 {
                     bgWorkerFarmConfigRestoreValidation = new BackgroundWorker();
+
+                    //Spawn the Worker thread and let GUI Main thread continue with other actions to mimic an async operations
+                    bgWorkerFarmConfigRestoreValidation.DoWork += new DoWorkEventHandler(BgWorkerFarmConfigRestoreValidation_DoWork);
+                    bgWorkerFarmConfigRestoreValidation.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BgWorkerFarmConfigRestoreValidation_RunWorkerCompleted);
                 }
 
                 //We need to monitor the backround worker instance asyn operatiosn
                 bgWorkerFarmConfigRestoreValidation.WorkerReportsProgress = true;
 
-                //Spawn the Worker thread and let GUI Main thread continue with other actions to mimic an async operations
-                bgWorkerFarmConfigRestoreValidation.DoWork += new DoWorkEventHandler(BgWorkerFarmConfigRestoreValidation_DoWork);
-                bgWorkerFarmConfigRestoreValidation.RunWorkerCompleted += new RunWorkerCompletedEventHandler(BgWorkerFarmConfigRestoreValidation_RunWorkerCompleted);
+                statusBackGround = false;
                 bgWorkerFarmConfigRestoreValidation.RunWorkerAsync();
             }
             catch (Exception e)
@@ -282,16 +286,14 @@ namespace JalviNix
         /// </summary>
         private void BgWorkerFarmConfigRestoreValidation_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Unlike the backup path, this first check runs outside the try, so an exception here
-            // is not turned into status text by this method.
-            statusMessage = Utility.GetString("Info_Checking_SP_Farm") + "\n";
-            success = obj_SharePointValidations.CheckSPFarm();
-
             try
             {
+                statusMessage = Utility.GetString("Info_Checking_SP_Farm") + "\n";
+                success = obj_SharePointValidations.CheckSPFarm();
+
                 if (!Utility.CheckErrCode(success))
                 {
-                    statusMessage = statusMessage + statusMessage + "\n";
+                    statusMessage = statusMessage + "\n";
                 }
                 else
                 {
@@ -300,7 +302,7 @@ namespace JalviNix
 
                     if (!Utility.CheckErrCode(success))
                     {                        
-                        statusMessage = statusMessage + statusMessage + "\n";
+                        statusMessage = statusMessage + "\n";
                     }
                     else
                     {
@@ -309,7 +311,7 @@ namespace JalviNix
 
                         if (!Utility.CheckErrCode(success))
                         {                          
-                            statusMessage = statusMessage + statusMessage + "\n";
+                            statusMessage = statusMessage + "\n";
                         }
                         else
                         {
@@ -338,11 +340,6 @@ namespace JalviNix
         {
             try
             {
-                //Finally made the asyn operation is success, we should come out of success status  anamolies becz progress bar job is only 99% in UI
-                statusBackGround = true;
-
-                // statusBackGround is set before cleanup, so a polling client can see completion
-                // while the objects are still being released.
                 if (bgWorkerFarmConfigRestoreValidation != null)
                 {
                     bgWorkerFarmConfigRestoreValidation.Dispose();
@@ -350,6 +347,10 @@ namespace JalviNix
 
                 //Free up the space
                 ReleaseObjectMemory();
+
+                //Finally made the asyn operation is success, we should come out of success status  anamolies becz progress bar job is only 99% in UI
+                // Set after the cleanup, so a client that starts the next job at once keeps its objects.
+                statusBackGround = true;
             }
             catch (Exception ex)
             {
@@ -388,18 +389,15 @@ namespace JalviNix
         /// </summary>
         public bool ReturnStatusBackGround()
         {       
-            // Reset to false only by the constructor, so after one finished job it stays true for
-            // later Init calls on the same object.
+            // Reset to false by the constructor and by each Init that starts a job.
             return statusBackGround;
         }
 
         /// <summary>
         /// freeup the memory
         /// </summary>
-        public static void ReleaseObjectMemory()
+        public void ReleaseObjectMemory()
         {
-            // Clearing the statics while another instance's worker is still running would make
-            // that worker fail with a null reference.
             obj_SharePointBackup = null;
             obj_SharePointRestore = null;
             obj_SharePointValidations = null;

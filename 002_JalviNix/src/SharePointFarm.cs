@@ -73,6 +73,7 @@ namespace JalviNix
                     siteentity.SiteCollectionRelativeURL = Utility.getSiteDisplayURL(site);
                     siteentity.SiteCollectionName = siteentity.SiteCollectionRelativeURL;
                     sites.Add(siteentity);
+                    site.Dispose();
                 }
             }
             return sites.ToArray();
@@ -100,6 +101,7 @@ namespace JalviNix
                             webentity.WebURL = w.Url;
                             webs.Add(webentity);
                         }
+                        w.Dispose();
                     }
                 }
             }
@@ -128,6 +130,7 @@ namespace JalviNix
                             webentity.WebURL = w.Url;
                             webs.Add(webentity);
                         }
+                        w.Dispose();
                     }
                 }
             }
@@ -236,8 +239,10 @@ namespace JalviNix
                                 {
                                     return retStr + Utility.getSiteDisplayURL(site);
                                 }
+                                web.Dispose();
                             }
                         }
+                        site.Dispose();
                     }
 
                     //not found at this level... check if "tmpWeb" has more levels to descend
@@ -284,7 +289,7 @@ namespace JalviNix
             RegistryKey key0 = Registry.LocalMachine.OpenSubKey(keyName0);
             if (key0 == null) return ver;
             string[] names = key0.GetSubKeyNames();
-            if ((names == null) || (names.Length <= 0)) return ver;
+            if ((names == null) || (names.Length <= 0)) { key0.Close(); return ver; }
             char[] sep = { '.' };
             for (int i = 0; i < names.Length; i++)
             {
@@ -343,9 +348,11 @@ namespace JalviNix
                                 }
                             }
                         }
+                        key1.Close();
                     }
                 }
             }
+            key0.Close();
 
             return ver;
         }

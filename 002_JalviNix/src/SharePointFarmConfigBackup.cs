@@ -42,8 +42,8 @@ namespace JalviNix
 
             try
             {
-                // A false result is turned into an exception only so the catch below records it;
-                // nothing reaches EndInvoke.
+                // A false result is turned into an exception; the catch marks the backup failed and
+                // hands the exception on through EndInvoke.
                 if (!SPBackupRestoreConsole.Run(guid, obj_SPBackupRestoreObject))
                 {
                     errorStr = Utility.GetString("Error_Full_Farm_Config_Backup_Failed");
@@ -54,7 +54,8 @@ namespace JalviNix
             catch (Exception exp)
             {
                 SeldaraTrace.Trace("CallRunAsyn Exception:", exp);
-                Controller.statusMessage = exp.Message + "\n" + Controller.statusMessage + "\n";
+                Controller.success = Utility.GetString("Error_Full_Farm_Config_Backup_Failed");
+                throw;
             }
         }
 
@@ -72,8 +73,8 @@ namespace JalviNix
                 Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
 
                 string dirPath = backupDirpath;
-                // Backup always uses the Differential method, whatever the caller wants.
-                string methodType = SPBackupMethodType.Differential.ToString();
+                // Backup always uses the Full method, which needs no earlier backup in the folder.
+                string methodType = SPBackupMethodType.Full.ToString();
 
                 Controller.success = Utility.GetString("Info_Getting_Backup_Config_Settings");
                 Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
@@ -167,12 +168,16 @@ namespace JalviNix
                         }
                         catch (Exception exp)
                         {
-                            // Failures after SetActive skip Remove, so the job id may remain
-                            // registered in the console.
+                            // A failed job is removed too, so it does not block later ones.
                             SeldaraTrace.Trace("ExecuteFarmBackup Exception:", exp);
                             Controller.statusMessage = exp.Message + "\n" + Controller.statusMessage + "\n";
+                            SPBackupRestoreConsole.Remove(operationGuid);
                         }
                 }               
+                else
+                {
+                    SPBackupRestoreConsole.Remove(operationGuid);
+                }
           
             }
             catch (Exception e)

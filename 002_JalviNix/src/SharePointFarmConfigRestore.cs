@@ -42,7 +42,8 @@ namespace JalviNix
 
             try
             {
-                // Run receives obj_SPBackupRestoreObject even when the lookup left it null.
+                // A false result is turned into an exception; the catch marks the restore failed
+                // and hands the exception on through EndInvoke.
                 if (!SPBackupRestoreConsole.Run(guid, obj_SPBackupRestoreObject))
                 {
                     errorStr = Utility.GetString("Error_Full_Farm_Config_Restoration_Failed");
@@ -53,7 +54,8 @@ namespace JalviNix
             catch (Exception exp)
             {
                 SeldaraTrace.Trace("CallRunAsyn Exception:", exp);
-                Controller.statusMessage = exp.Message + "\n" + Controller.statusMessage + "\n";
+                Controller.success = Utility.GetString("Error_Full_Farm_Config_Restoration_Failed");
+                throw;
             }
         }
 
@@ -114,11 +116,17 @@ namespace JalviNix
                 //Find the unique farm component to restore
                 SPBackupRestoreObject obj_SPBackupRestoreObject = EnsureUniqueValidComponentName(restoreSettings, ref operationGuid);
 
+                if (obj_SPBackupRestoreObject != null)
                 {
-                        // This message is set even when the lookup returned null, so success can
-                        // read as valid while no component exists.
                         Controller.success = Utility.GetString("Success_User_With_Valid_Compnt");
                         Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
+                }
+                else
+                {
+                    // Without exactly one component there is nothing to restore; the lookup's
+                    // message stays, and the job is removed.
+                    SPBackupRestoreConsole.Remove(operationGuid);
+                    return;
                 }
                
                 
@@ -159,6 +167,7 @@ namespace JalviNix
                 {
                     SeldaraTrace.Trace("RestoreFarmConfig Exception:", exp);
                     Controller.statusMessage = exp.Message + "\n" + Controller.statusMessage + "\n";
+                    SPBackupRestoreConsole.Remove(operationGuid);
                 }
             }
             catch (Exception e)

@@ -30,8 +30,9 @@ namespace JalviNix
             Controller.success = string.Empty;
             try
             {
+                // A server that is not joined to a farm has no local farm.
                 myFarm = SPFarm.Local;
-                Controller.success = Utility.GetString("Success_SP_Farm_Exist");
+                Controller.success = Utility.GetString(myFarm != null ? "Success_SP_Farm_Exist" : "Error_SP_Farm_Not_Exist");
                 Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
             }
             catch (Exception ex)
@@ -45,30 +46,29 @@ namespace JalviNix
 
 
         /// <summary>
-        /// Never throws. Any error inside the elevated block is logged and reported as "not an
-        /// administrator".
+        /// Never throws. Any error is logged and reported as "not an administrator".
         /// </summary>
         private static bool IsCurrentUserFarmAdmin()
         {
             bool isFarmAdmin = false;
             try
             {
-                // The elevated delegate runs as the application pool identity. The group lookup
-                // below therefore does not depend on the caller's own rights to the Central
-                // Administration site.
-                Microsoft.SharePoint.SPSecurity.RunWithElevatedPrivileges(delegate()
+                // Both checks run as the caller (or the user impersonated for it): an elevated
+                // block would check the application pool identity instead.
+                isFarmAdmin = SPFarm.Local.CurrentUserIsAdministrator(true);
+                // The fallback asks the Central Administration root web for membership in the
+                // group named "Farm Administrators". It assumes that name is not localized and
+                // that Sites[0] and AllWebs[0] exist.
+                if (!isFarmAdmin)
                 {
-                    isFarmAdmin = SPFarm.Local.CurrentUserIsAdministrator(true);
-                    // The fallback asks the Central Administration root web for membership in the
-                    // group named "Farm Administrators". It assumes that name is not localized and
-                    // that Sites[0] and AllWebs[0] exist.
-                    if (!isFarmAdmin)
+                    SPAdministrationWebApplication webapp = SPAdministrationWebApplication.Local;
+                    using (Microsoft.SharePoint.SPSite site = webapp.Sites[0])
+                    using (Microsoft.SharePoint.SPWeb web = site.AllWebs[0])
                     {
-                        SPAdministrationWebApplication webapp = SPAdministrationWebApplication.Local;
-                        Microsoft.SharePoint.SPGroup farmAdmGrp = webapp.Sites[0].AllWebs[0].SiteGroups["Farm Administrators"];
+                        Microsoft.SharePoint.SPGroup farmAdmGrp = web.SiteGroups["Farm Administrators"];
                         isFarmAdmin = farmAdmGrp.ContainsCurrentUser;
                     }
-                });
+                }
             }
             catch (Exception ex)
             {
@@ -98,9 +98,9 @@ namespace JalviNix
                 }
                 else if (userType == false)
                 {
-                    // Empty or whitespace-only credentials are rejected before any logon attempt.
-                    // A null userName or password throws and ends up in the catch block.
-                    if (userName.Trim() == "" || password.Trim() == "")
+                    // Missing, empty or whitespace-only credentials are rejected before any logon
+                    // attempt.
+                    if (string.IsNullOrWhiteSpace(userName) || string.IsNullOrWhiteSpace(password))
                     {
                         Controller.success = Utility.GetString("Error_Invaild_Credential");
                         Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
@@ -161,14 +161,13 @@ namespace JalviNix
                         // Add Access rule for the inheritance                       
                         DirectorySecurity ds = di.GetAccessControl();
 
-                        // InheritOnly with ObjectInherit|ContainerInherit grants Full Control to
-                        // files and subfolders created inside. It grants nothing on the folder
-                        // itself.
+                        // ObjectInherit|ContainerInherit without InheritOnly grants Full Control on
+                        // the folder itself and on the files and subfolders created inside.
                         ds.AddAccessRule(new FileSystemAccessRule(userIdentity,
                                                                FileSystemRights.FullControl,
                                                                InheritanceFlags.ObjectInherit |
                                                                InheritanceFlags.ContainerInherit,
-                                                               PropagationFlags.InheritOnly,
+                                                               PropagationFlags.None,
                                                                AccessControlType.Allow));
                         di.SetAccessControl(ds);
                         success = Utility.GetString("Info_New_Folder_Permission_Given");
@@ -186,10 +185,10 @@ namespace JalviNix
                     Controller.statusMessage = success + "\n" + Controller.statusMessage + "\n";
                     success = Utility.GetString("Info_Checking_Folder_Permission");
                     Controller.statusMessage = success + "\n" + Controller.statusMessage + "\n";
-                    // When the permission probe fails, the same inherit-only rule is added, as for
-                    // a new folder. Setting the ACL needs rights to change permissions, or it
-                    // throws into the catch.
-                    if (!CheckBackupFolderPermission(path))
+                    // When the permission probe fails, the same rule is added, as for a new
+                    // folder. Setting the ACL needs rights to change permissions, or it throws
+                    // into the catch.
+                    if (!CheckBackupFolderPermission(path, userIdentity))
                     {
                         success = Utility.GetString("Error_User_Have_No_Permission");
                         Controller.statusMessage = success + "\n" + Controller.statusMessage + "\n";
@@ -202,7 +201,7 @@ namespace JalviNix
                                                            FileSystemRights.FullControl,
                                                            InheritanceFlags.ObjectInherit |
                                                            InheritanceFlags.ContainerInherit,
-                                                           PropagationFlags.InheritOnly,
+                                                           PropagationFlags.None,
                                                            AccessControlType.Allow));
                         di.SetAccessControl(ds);
                         success = Utility.GetString("Info_New_Folder_Permission_Given");
@@ -228,11 +227,11 @@ namespace JalviNix
         }
 
         /// <summary>
-        /// Returns true as soon as any Allow rule is present, explicit or inherited, for any
-        /// account. It does not check rights for a specific user. Unreadable ACLs, such as a
-        /// network share the caller cannot read, count as not permitted.
+        /// Returns true as soon as an Allow rule, explicit or inherited, gives userIdentity (a user
+        /// name, with or without its domain) Full Control. Unreadable ACLs, such as a network
+        /// share the caller cannot read, count as not permitted.
         /// </summary>
-        public bool CheckBackupFolderPermission(string directoryPath)
+        public bool CheckBackupFolderPermission(string directoryPath, string userIdentity)
         {
             bool folderPermitted = false;
             string success = string.Empty;
@@ -243,7 +242,9 @@ namespace JalviNix
                 foreach ( FileSystemAccessRule rule in 
                     System.IO.Directory.GetAccessControl(directoryPath).GetAccessRules(true, true, typeof(NTAccount)))
                 {
-                    if (rule.AccessControlType == AccessControlType.Allow)
+                    if (rule.AccessControlType == AccessControlType.Allow
+                        && rule.IdentityReference.Value.Split('\\').Last().Equals(userIdentity.Split('\\').Last(), StringComparison.OrdinalIgnoreCase)
+                        && (rule.FileSystemRights & FileSystemRights.FullControl) == FileSystemRights.FullControl)
                     {
                         folderPermitted = true;
                         break;
@@ -331,16 +332,15 @@ namespace JalviNix
                 catch
                 {
                     // If the disk size cannot be read, both values become ulong.MaxValue (-1
-                    // cast). Then required can never exceed totalCapacity, so the first test
+                    // cast). Then required can never exceed freeDiskSpace, so the first test
                     // passes and only the later checks can reject.
                     long lResult = -1;       //version didn't do what I expected with uint...so return -1 
                     freeDiskSpace = (ulong)lResult;
                     totalCapacity = (ulong)lResult;
                 }
 
-                // This compares against total capacity, not free space, so a nearly full volume
-                // still passes.
-                if (required > totalCapacity)
+                // The backup must fit into the space still free on the volume.
+                if (required > freeDiskSpace)
                 {
                     Controller.statusMessage = Utility.GetString("Error_Size_Of_Backup_Loc_Small") + "\n" + Controller.statusMessage + "\n";
                     retVal = false;
@@ -361,6 +361,7 @@ namespace JalviNix
             {
                 SeldaraTrace.Trace("EnsureEnoughDiskSpace Exception:", ex);
                 Controller.statusMessage = ex.Message + "\n" + Controller.statusMessage + "\n";
+                retVal = false;
             }
             return retVal;
         }

@@ -266,7 +266,7 @@ ref IntPtr phToken);
 
                         if (WinAuthentication)
                         {
-                            connectionString = string.Format("Server={0};Database={1};Integrated Security=SSPI;", dbServer.Trim(), dbName.Trim());
+                            connectionString = new SqlConnectionStringBuilder { DataSource = dbServer.Trim(), InitialCatalog = dbName.Trim(), IntegratedSecurity = true }.ConnectionString;
                             // The builder is passed through
                             // GenerateConnectionStringForProvisioning, and then the database name
                             // and security mode are set again on the result.
@@ -282,7 +282,7 @@ ref IntPtr phToken);
                         }
                         else if (!WinAuthentication)
                         {
-                            connectionString = "Data Source=" + dbServer.Trim() + ";Initial Catalog=" + dbName + ";User Id = " + userName + "; Password = " + pwd + ";";
+                            connectionString = new SqlConnectionStringBuilder { DataSource = dbServer.Trim(), InitialCatalog = dbName, UserID = userName, Password = pwd }.ConnectionString;
                             SqlConnectionStringBuilder connectionStringBuilder = SPDatabase.GenerateConnectionStringForProvisioning(new SqlConnectionStringBuilder { ConnectionString = connectionString });
                             connectionStringBuilder.InitialCatalog = dbName;
                             unattachedDB = SPContentDatabase.CreateUnattachedContentDatabase(connectionStringBuilder);
@@ -1035,13 +1035,16 @@ ref IntPtr phToken);
                                     if (overwrite)
                                     {
                                         success = ExportWeb(siteCollectionEntity.SiteCollectionRelativeURL, webEntity.WebRelativeURL, unattachedDB, fileLocation, fileName);
-                                        if (exportOnly)
+                                        if (checkErrCode(success))
                                         {
-                                            success = rm.GetString("Success_Site_Exported", culture);
-                                        }
-                                        else
-                                        {
-                                            success = Import(subSiteUrl.ToString(), fileLocation, fileName);
+                                            if (exportOnly)
+                                            {
+                                                success = rm.GetString("Success_Site_Exported", culture);
+                                            }
+                                            else
+                                            {
+                                                success = Import(subSiteUrl.ToString(), fileLocation, fileName);
+                                            }
                                         }
                                     }
                                     else
@@ -1103,47 +1106,41 @@ ref IntPtr phToken);
                             {
                                 if (list == null)//export and import
                                 {
-                                    if (overwrite)
+                                    // A list the live web lacks is exported and imported whatever overwrite says.
+                                    success = ExportList(siteCollectionEntity.SiteCollectionRelativeURL, webEntity.WebRelativeURL, listEntity.listTitle, unattachedDB, fileLocation, fileName);
+                                    if (checkErrCode(success))
                                     {
-                                        success = ExportList(siteCollectionEntity.SiteCollectionRelativeURL, webEntity.WebRelativeURL, listEntity.listTitle, unattachedDB, fileLocation, fileName);
-                                        if (checkErrCode(success))
+                                        StringBuilder listURL = new StringBuilder();
+                                        if (webApplicationURL.EndsWith("/"))
                                         {
-                                            StringBuilder listURL = new StringBuilder();
-                                            if (webApplicationURL.EndsWith("/"))
-                                            {
-                                                listURL.Append(webApplicationURL.Substring(0, webApplicationURL.Length - 1));
-                                            }
-                                            else
-                                            {
-                                                listURL.Append(webApplicationURL);
-                                            }
-                                            listURL.Append("/");
-                                            SPSecurity.RunWithElevatedPrivileges(delegate ()
-                                            {
-                                                SPList tempList = unattachedDB.Sites[siteCollectionEntity.SiteCollectionRelativeURL].AllWebs[webEntity.WebRelativeURL].Lists[listEntity.listTitle];
-                                                if (tempList.ParentWebUrl.StartsWith("/"))
-                                                {
-                                                    listURL.Append(tempList.ParentWebUrl.Substring(1, tempList.ParentWebUrl.Length - 1));
-                                                }
-                                                else
-                                                {
-                                                    listURL.Append(tempList.ParentWebUrl);
-                                                }
-                                                listURL.Append("/");
-                                                listURL.Append(tempList.RootFolder.Url);
-                                            });
-                                            if (exportOnly)
-                                            {
-                                                success = rm.GetString("Success_List_Exported", culture);
-                                            }
-                                            else
-                                            {
-                                                success = Import(listURL.ToString(), fileLocation, fileName);
-                                            }
+                                            listURL.Append(webApplicationURL.Substring(0, webApplicationURL.Length - 1));
                                         }
                                         else
                                         {
-                                            success = rm.GetString("Info_List_Exist_Overwrite", culture);
+                                            listURL.Append(webApplicationURL);
+                                        }
+                                        listURL.Append("/");
+                                        SPSecurity.RunWithElevatedPrivileges(delegate ()
+                                        {
+                                            SPList tempList = unattachedDB.Sites[siteCollectionEntity.SiteCollectionRelativeURL].AllWebs[webEntity.WebRelativeURL].Lists[listEntity.listTitle];
+                                            if (tempList.ParentWebUrl.StartsWith("/"))
+                                            {
+                                                listURL.Append(tempList.ParentWebUrl.Substring(1, tempList.ParentWebUrl.Length - 1));
+                                            }
+                                            else
+                                            {
+                                                listURL.Append(tempList.ParentWebUrl);
+                                            }
+                                            listURL.Append("/");
+                                            listURL.Append(tempList.RootFolder.Url);
+                                        });
+                                        if (exportOnly)
+                                        {
+                                            success = rm.GetString("Success_List_Exported", culture);
+                                        }
+                                        else
+                                        {
+                                            success = Import(listURL.ToString(), fileLocation, fileName);
                                         }
                                     }
                                 }
@@ -1517,37 +1514,39 @@ ref IntPtr phToken);
             // as text against tp_SiteID.
             string siteId = site.ID.ToString().ToUpper();
             string user = WindowsIdentity.GetCurrent().Name;
-            SqlConnection dbconn = new SqlConnection(unattachedContentDatabase.DatabaseConnectionString);
-            dbconn.Open();
-            // Writes the current Windows login straight into the detached database's UserInfo
-            // table so that elevated export and backup calls can open the site as a site
-            // administrator. The first statement only refreshes tp_SystemID with the SQL login's
-            // SID on rows that already exist for this login and site, so a stale SID left from
-            // another domain or server is replaced.
-            SqlCommand dbcomm = new SqlCommand("IF EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login AND tp_SiteID=@siteId)  UPDATE UserInfo SET tp_SystemID=SUSER_SID(@login) WHERE tp_Login=@login", dbconn);
-            dbcomm.Parameters.AddWithValue("@login", user);
-            dbcomm.Parameters.AddWithValue("@siteId", siteId);
-            dbcomm.ExecuteNonQuery();
-            dbcomm.Dispose();
-            // The second statement runs when the login is known in some other site of this
-            // database but not in this one. It copies the login into this site as an active site
-            // admin (tp_SiteAdmin=1, tp_IsActive=1), reusing the highest tp_ID that login already
-            // has.
-            SqlCommand dbcomm2 = new SqlCommand("IF  (EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login)      AND NOT EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login AND tp_SiteID=@siteId))  INSERT INTO UserInfo(tp_SiteID,tp_ID,tp_DomainGroup,tp_SystemID,tp_Deleted,tp_SiteAdmin,tp_IsActive,tp_Login,tp_Title,tp_Email,tp_Notes,tp_Flags)  SELECT @siteId,MAX(tp_ID),0,SUSER_SID(@login),0,1,1,@login,@login,'','',0  FROM UserInfo   WHERE tp_Login=@login", dbconn);
-            dbcomm2.Parameters.AddWithValue("@login", user);
-            dbcomm2.Parameters.AddWithValue("@siteId", siteId);
-            dbcomm2.ExecuteNonQuery();
-            dbcomm2.Dispose();
-            // The third statement runs only when the login is unknown in the whole database. It
-            // takes the next free id, MAX(tp_ID)+1, counting only ids below 1073741823, so ids at
-            // or above that value never decide the new number. If the table holds no such rows,
-            // MAX is NULL and so is the new tp_ID.
-            SqlCommand dbcomm3 = new SqlCommand("IF NOT EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login)   INSERT INTO UserInfo(tp_SiteID,tp_ID,tp_DomainGroup,tp_SystemID,tp_Deleted,tp_SiteAdmin,tp_IsActive,tp_Login,tp_Title,tp_Email,tp_Notes,tp_Flags)  SELECT @siteId,MAX(tp_ID)+1,0,SUSER_SID(@login),0,1,1,@login,@login,'','',0  FROM UserInfo WHERE tp_ID<1073741823", dbconn);
-            dbcomm3.Parameters.AddWithValue("@login", user);
-            dbcomm3.Parameters.AddWithValue("@siteId", site.ID.ToString().ToUpper());
-            dbcomm3.ExecuteNonQuery();
-            dbcomm3.Dispose();
-            dbconn.Close();
+            using (SqlConnection dbconn = new SqlConnection(unattachedContentDatabase.DatabaseConnectionString))
+            {
+                dbconn.Open();
+                // Writes the current Windows login straight into the detached database's UserInfo
+                // table so that elevated export and backup calls can open the site as a site
+                // administrator. The first statement only refreshes tp_SystemID with the SQL login's
+                // SID on rows that already exist for this login and site, so a stale SID left from
+                // another domain or server is replaced.
+                SqlCommand dbcomm = new SqlCommand("IF EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login AND tp_SiteID=@siteId)  UPDATE UserInfo SET tp_SystemID=SUSER_SID(@login) WHERE tp_Login=@login", dbconn);
+                dbcomm.Parameters.AddWithValue("@login", user);
+                dbcomm.Parameters.AddWithValue("@siteId", siteId);
+                dbcomm.ExecuteNonQuery();
+                dbcomm.Dispose();
+                // The second statement runs when the login is known in some other site of this
+                // database but not in this one. It copies the login into this site as an active site
+                // admin (tp_SiteAdmin=1, tp_IsActive=1), reusing the highest tp_ID that login already
+                // has.
+                SqlCommand dbcomm2 = new SqlCommand("IF  (EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login)      AND NOT EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login AND tp_SiteID=@siteId))  INSERT INTO UserInfo(tp_SiteID,tp_ID,tp_DomainGroup,tp_SystemID,tp_Deleted,tp_SiteAdmin,tp_IsActive,tp_Login,tp_Title,tp_Email,tp_Notes,tp_Flags)  SELECT @siteId,MAX(tp_ID),0,SUSER_SID(@login),0,1,1,@login,@login,'','',0  FROM UserInfo   WHERE tp_Login=@login", dbconn);
+                dbcomm2.Parameters.AddWithValue("@login", user);
+                dbcomm2.Parameters.AddWithValue("@siteId", siteId);
+                dbcomm2.ExecuteNonQuery();
+                dbcomm2.Dispose();
+                // The third statement runs only when the login is unknown in the whole database. It
+                // takes the next free id, MAX(tp_ID)+1, counting only ids below 1073741823, so ids at
+                // or above that value never decide the new number. If the table holds no such rows,
+                // MAX is NULL and so is the new tp_ID.
+                SqlCommand dbcomm3 = new SqlCommand("IF NOT EXISTS (SELECT * FROM UserInfo WHERE tp_Login=@login)   INSERT INTO UserInfo(tp_SiteID,tp_ID,tp_DomainGroup,tp_SystemID,tp_Deleted,tp_SiteAdmin,tp_IsActive,tp_Login,tp_Title,tp_Email,tp_Notes,tp_Flags)  SELECT @siteId,MAX(tp_ID)+1,0,SUSER_SID(@login),0,1,1,@login,@login,'','',0  FROM UserInfo WHERE tp_ID<1073741823", dbconn);
+                dbcomm3.Parameters.AddWithValue("@login", user);
+                dbcomm3.Parameters.AddWithValue("@siteId", site.ID.ToString().ToUpper());
+                dbcomm3.ExecuteNonQuery();
+                dbcomm3.Dispose();
+                dbconn.Close();
+            }
         }
 
         private string Backup(string siteRelativeURL, SPContentDatabase unattachedContentDatabase, string fileLocation, string fileName)
@@ -1887,6 +1886,12 @@ ref IntPtr phToken);
                 unattachedDB.Unprovision();
             }
             unattachedDB = null;
+            // A domain account impersonated for the connection is given up with it.
+            if (impersonationContext != null)
+            {
+                undoImpersonation();
+                impersonationContext = null;
+            }
         } // Close()
 
         #endregion // Close

@@ -316,6 +316,7 @@ namespace JalviNix
                     {
                         return tempWeb;
                     }
+                    tempWeb.Dispose();
                 }
             }
             return null;

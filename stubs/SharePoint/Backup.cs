@@ -126,6 +126,9 @@ namespace Microsoft.SharePoint.Administration.Backup
                 return false;
             if (job is SPBackupSettings)
             {
+                // A differential backup needs a full one in the folder to build on.
+                if (((SPBackupSettings)job).Method == SPBackupMethodType.Differential && !Backups(job.Directory).Any())
+                    return false;
                 int next = Backups(job.Directory).Select(d => int.Parse(Path.GetFileName(d).Substring(4))).DefaultIfEmpty(-1).Max() + 1;
                 string folder = Path.Combine(job.Directory, "spbr" + next.ToString("0000"));
                 System.IO.Directory.CreateDirectory(folder);

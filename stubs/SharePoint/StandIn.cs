@@ -23,7 +23,10 @@ namespace Microsoft.SharePoint
         private static string farmPath;
         private static SPFarm farm;
 
-        /// <summary>The farm of the file SHAREPOINT_STANDIN_FARM names, read again when it names another.</summary>
+        /// <summary>
+        /// The farm of the file SHAREPOINT_STANDIN_FARM names, read again when it names another;
+        /// null when the setting is not there, as on a server that is not joined to a farm.
+        /// </summary>
         internal static SPFarm Farm
         {
             get
@@ -31,7 +34,9 @@ namespace Microsoft.SharePoint
                 lock (sync)
                 {
                     string path = Environment.GetEnvironmentVariable("SHAREPOINT_STANDIN_FARM");
-                    if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                    if (string.IsNullOrEmpty(path))
+                        return null;
+                    if (!File.Exists(path))
                         throw new InvalidOperationException("Cannot connect to the configuration database: this server is not joined to a farm.");
                     if (farm == null || path != farmPath)
                     {

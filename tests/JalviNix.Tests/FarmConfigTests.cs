@@ -51,6 +51,21 @@ public class FarmConfigTests : FarmTest
     }
 
     [Fact]
+    public void EachInitRunsItsChecksOnceAndIsWaitedFor()
+    {
+        string farm = Environment.GetEnvironmentVariable("SHAREPOINT_STANDIN_FARM");
+        Environment.SetEnvironmentVariable("SHAREPOINT_STANDIN_FARM", Path.Combine(Folder, "none.xml"));
+        Run(c => c.InitFarmConfigBackupValidation("CONTOSO", Environment.UserName, "", true, Folder));
+        Run(c => c.InitFarmConfigRestoreValidation("CONTOSO", Environment.UserName, "", true, Folder));
+        Environment.SetEnvironmentVariable("SHAREPOINT_STANDIN_FARM", farm);
+
+        Assert.Equal(Utility.GetString("Info_Setting_New_Folder_Permission"), Run(c => c.InitFarmConfigBackupValidation("CONTOSO", Environment.UserName, "", true, Path.Combine(Folder, "backup"))));
+        Assert.Contains(Utility.GetString("Info_Creating_New_Folder"), controller.ReportProgress());
+        Assert.Equal(Utility.GetString("Info_Setting_New_Folder_Permission"), Run(c => c.InitFarmConfigRestoreValidation("CONTOSO", Environment.UserName, "", true, Path.Combine(Folder, "restore"))));
+        Assert.Contains(Utility.GetString("Info_Creating_New_Folder"), controller.ReportProgress());
+    }
+
+    [Fact]
     public void ConfigurationBackupIsRestoredIntoTheFarm()
     {
         new SharePointFarmConfigBackup().ExecuteFarmBackup(Folder, true);
@@ -67,8 +82,11 @@ public class FarmConfigTests : FarmTest
     }
 
     [Fact]
-    public void FullBackupBringsBackContentAndAFolderWithoutBackupFailsTheRestore()
+    public void FullBackupBringsBackContentAndFailedRunsAreReportedAsFailed()
     {
+        new SharePointFarmConfigBackup().ExecuteFarmBackup(Path.Combine(Folder, "missing"), false);
+        Assert.Equal(Utility.GetString("Error_Full_Farm_Config_Backup_Failed"), controller.ReturnFinalStatus());
+
         new SharePointFarmConfigBackup().ExecuteFarmBackup(Folder, false);
         new SPSite("http://portal/").RootWeb.Lists["Documents"].Items[0].Delete();
         new SharePointFarmConfigRestore().RestoreFarmConfig(Folder, false, true);
@@ -78,6 +96,7 @@ public class FarmConfigTests : FarmTest
         Directory.CreateDirectory(empty);
         new SharePointFarmConfigRestore().RestoreFarmConfig(empty, true, true);
         Assert.Contains(Utility.GetString("Error_Full_Farm_Config_Restoration_Failed"), Controller.statusMessage);
+        Assert.Equal(Utility.GetString("Error_Full_Farm_Config_Restoration_Failed"), controller.ReturnFinalStatus());
     }
 
     [Fact]
@@ -88,6 +107,9 @@ public class FarmConfigTests : FarmTest
 
         Assert.Equal(Utility.GetString("Error_SP_Farm_Not_Exist"), status);
         Assert.StartsWith(status, controller.ReportProgress());
+
+        Environment.SetEnvironmentVariable("SHAREPOINT_STANDIN_FARM", null);
+        Assert.Equal(status, new SharePointValidations().CheckSPFarm());
     }
 
     [Fact]
@@ -124,6 +146,10 @@ public class FarmConfigTests : FarmTest
         settings.IndividualItem = "Farm";
         Assert.Equal("Farm", SharePointValidations.EnsureUniqueValidComponentName(settings, ref job).Name);
         SPBackupRestoreConsole.Remove(job);
+
+        EditFarm(farm => farm.Add(new XElement("WebApplication", new XAttribute("Name", "Farm"), new XAttribute("Url", "http://farm:80/"))));
+        new SharePointFarmConfigRestore().RestoreFarmConfig(Folder, true, true);
+        Assert.Equal(Utility.GetString("Error_Ambiguous_Compnt_Name"), controller.ReturnFinalStatus());
     }
 
     [Fact]

@@ -45,6 +45,7 @@ public class UnattachedDatabaseConnectTests : FarmTest
         Assert.Equal(Utility.GetString("Success_DB_Connected"), Connect());
         Assert.True(Directory.Exists(export));
         Assert.Equal(Utility.GetString("Success_DB_Connected"), Connect(windows: true));
+        Assert.Equal(Utility.GetString("Success_DB_Connected"), Connect(password: "se;cret"));
         Assert.Equal(Utility.GetString("Error_No_Path"), detached.InitializeUnattachedDatabaseConnect("SQL01", "WSS_Content_Old", false, "sa", "secret", "", "", false, "en", AppDomain.CurrentDomain.BaseDirectory));
         Assert.Equal(Utility.GetString("Error_No_DB"), Connect(server: " "));
         Assert.Equal(Utility.GetString("Error_No_DB_Name"), Connect(database: ""));
@@ -128,6 +129,7 @@ public class UnattachedDatabaseConnectTests : FarmTest
         Assert.Equal(Utility.GetString("Success_Item_Imported"), detached.RestoreWeb(archive, Projects, PORTAL, false, export, "archive.cmp", false));
         Assert.Equal(Utility.GetString("Info_Site_Exists_Overwrite"), detached.RestoreWeb(archive, Projects, PORTAL, false, export, "archive.cmp", false));
         Assert.Equal(Utility.GetString("Success_Item_Imported"), detached.RestoreWeb(archive, Projects, PORTAL, true, export, "archive.cmp", false));
+        Assert.StartsWith(Utility.GetString("Error_SubSite_Export_Exception"), detached.RestoreWeb(archive, Projects, PORTAL, true, Path.Combine(Folder, "missing"), "archive.cmp", true));
         Assert.Single(new SPSite("http://portal/sites/projects").AllWebs["/sites/projects/archive"].Lists["Old Tasks"].Items);
     }
 
@@ -146,7 +148,7 @@ public class UnattachedDatabaseConnectTests : FarmTest
     }
 
     [Fact]
-    public void ListTheFarmLacksIsExportedOnlyWhenAsked()
+    public void ListTheFarmLacksIsRestoredWithoutOverwriteOrOnlyExported()
     {
         string file = Path.Combine(databases, "SQL01_WSS_Content_Old.xml");
         XElement db = XElement.Load(file);
@@ -156,6 +158,8 @@ public class UnattachedDatabaseConnectTests : FarmTest
 
         Assert.Equal(Utility.GetString("Success_List_Exported"), detached.RestoreFullList(Announcements, ProjectsWeb, Projects, PORTAL, true, export, "news.cmp", true));
         Assert.True(File.Exists(Path.Combine(export, "news.cmp")));
+        Assert.Equal(Utility.GetString("Success_Item_Imported"), detached.RestoreFullList(Announcements, ProjectsWeb, Projects, PORTAL, false, export, "news.cmp", false));
+        Assert.Equal(2, new SPSite("http://portal/sites/projects").RootWeb.Lists["News"].Items.Count);
     }
 
     [Fact]
