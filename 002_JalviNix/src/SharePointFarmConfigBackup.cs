@@ -148,13 +148,13 @@ namespace JalviNix
                             //Prepare the nondeligate instance to fire the backup based on guIdboperation
                             MethodDelegate2 delegate2 = CallRunAsyn;
 
+                            Controller.success = Utility.GetString("Info_Backup_Running_Synchronously");
+                            Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
+
                             //Fire the backup run for the validated SPBackupRestoreObject
                             IAsyncResult iAsyncDelegate2 = delegate2.BeginInvoke(operationGuid, obj_SPBackupRestoreObject, null, null);
 
                             //Blocking process to wait till asyn operation gets over. Pretty safe
-                            Controller.success = Utility.GetString("Info_Backup_Running_Synchronously");
-                            Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
-
                             // EndInvoke still runs after the wait because delegate BeginInvoke
                             // needs it to release resources and rethrow exceptions.
                             iAsyncDelegate2.AsyncWaitHandle.WaitOne();

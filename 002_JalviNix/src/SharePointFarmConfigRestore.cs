@@ -147,13 +147,13 @@ namespace JalviNix
                     //Prepare the nondeligate instance to fire the restore based on guIdboperation
                     MethodDelegate2 delegate2 = CallRunAsyn;
 
+                    Controller.success = Utility.GetString("Info_Restoration_Running_Synchronously");
+                    Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
+
                     //Fire the restore run for the found SPBackupRestoreObject
                     IAsyncResult iAsyncDelegate2 = delegate2.BeginInvoke(operationGuid, obj_SPBackupRestoreObject, null, null);
 
                     //Blocking process to wait till asyn operation gets over. Pretty safe
-                    Controller.success = Utility.GetString("Info_Restoration_Running_Synchronously");
-                    Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
-
                     iAsyncDelegate2.AsyncWaitHandle.WaitOne();
                     delegate2.EndInvoke(iAsyncDelegate2);
 
