@@ -235,7 +235,7 @@ namespace EWSCSharp
             SpecifiedUrl = null;
             bMLR = true;
 
-            _logger = new ClassLogger((System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Notifications.log")));
+            _logger = new ClassLogger(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Notifications.log"));
 
             try {
                 if (_listener == null) {
@@ -253,12 +253,12 @@ namespace EWSCSharp
                 Thread eventReaderThread = new Thread(ThreadShowUpEvents);
                 eventReaderThread.Start();
 
-                Thread messageProsRwTh = new Thread(ThreadProcessMessage);
-                messageProsRwTh.Start();
+                Thread messageProcessThread = new Thread(ThreadProcessMessage);
+                messageProcessThread.Start();
             }
-            catch (Exception exportEx)
+            catch (Exception ex)
             {
-                _logger.Log("Initialize EWSManager object failed with exception " + exportEx.GetType(), exportEx.Message);
+                _logger.Log("Initialize EWSManager object failed with exception " + ex.GetType(), ex.Message);
             }
             
         }
@@ -327,27 +327,27 @@ namespace EWSCSharp
             bool bFlag = false;
 
             lock (servicePool) {
-            if (servicePool.ContainsKey(eventNo)) {
-                try {
-                    EWSService es = servicePool[eventNo];
-                    string subscriptionId = es._subscription.Id;
+                if (servicePool.ContainsKey(eventNo)) {
+                    try {
+                        EWSService es = servicePool[eventNo];
+                        string subscriptionId = es._subscription.Id;
 
-                    // The subscription is taken off the listener first, so no further events are
-                    // routed to this event number while the server call runs.
-                    _listener.RemoveSubscription(subscriptionId);
+                        // The subscription is taken off the listener first, so no further events are
+                        // routed to this event number while the server call runs.
+                        _listener.RemoveSubscription(subscriptionId);
 
-                    bFlag = es.Unsubscribe();
+                        bFlag = es.Unsubscribe();
+                    }
+                    catch (Exception ex)
+                    {
+                        AppendToLog("Unsubscribe get exception: " + ex.Message, ex);
+                    }
+                    finally {
+                        // The pool entry is removed even if the unsubscribe throws, so the same number
+                        // can be subscribed again afterwards.
+                        servicePool.Remove(eventNo);
+                    }
                 }
-                catch (Exception ex)
-                {
-                    AppendToLog("Unsubscribe get exception: " + ex.Message, ex);
-                }
-                finally {
-                    // The pool entry is removed even if the unsubscribe throws, so the same number
-                    // can be subscribed again afterwards.
-                    servicePool.Remove(eventNo);
-                }
-            }
             }
             
             return bFlag;
@@ -364,13 +364,13 @@ namespace EWSCSharp
             // only if all of them succeeded. Unlike Unsubscribe, this does not remove the ids from
             // the listener.
             lock (servicePool) {
-            foreach (EWSService es in servicePool.Values) {
-                if (! es.Unsubscribe()) {
-                    bFlag = false;
+                foreach (EWSService es in servicePool.Values) {
+                    if (! es.Unsubscribe()) {
+                        bFlag = false;
+                    }
                 }
-            }
 
-            servicePool.Clear();
+                servicePool.Clear();
             }
 
             return bFlag; 
@@ -392,13 +392,6 @@ namespace EWSCSharp
 
             if (ex != null)
             {
-                StackTrace st = new StackTrace(ex, true);
-
-                // Get the top stack frame
-                StackFrame frame = st.GetFrame(0);
-
-                StackFrame frameToCurrent = new StackFrame(1, true);
-
                 StackTrace savedStackTrace = new StackTrace(true);
                 // This is the stack of the logging call site, not the exception's own trace. The
                 // exception trace is included through ex.ToString().
@@ -571,13 +564,13 @@ namespace EWSCSharp
             // manager sharing the static listener, are ignored.
             EWSService es;
             lock (servicePool) {
-            if (! servicePool.Keys.Contains(args.EventNumber)) {
-                // Receive messages which is not related to current event number.
+                if (! servicePool.Keys.Contains(args.EventNumber)) {
+                    // Receive messages which is not related to current event number.
 
-                return;
-            }
+                    return;
+                }
 
-            es = servicePool[args.EventNumber];
+                es = servicePool[args.EventNumber];
             }
 
             string eItemId = "";
