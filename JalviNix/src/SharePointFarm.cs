@@ -83,10 +83,10 @@ namespace JalviNix
         {
             List<WebEntity> webs = new List<WebEntity>();
 
-            SPSite sit = Utility.findLocalFarmSite(siteName);
-            if (sit != null)
+            SPSite site = Utility.findLocalFarmSite(siteName);
+            if (site != null)
             {
-                SPWebCollection SPWebs = sit.RootWeb.Webs;
+                SPWebCollection SPWebs = site.RootWeb.Webs;
                 if (SPWebs.Count > 0)
                 {
                     foreach (SPWeb w in SPWebs)
@@ -285,11 +285,11 @@ namespace JalviNix
             // enumerated wins.
             SharePointVersion ver = new SharePointVersion();
 
-            const string keyName0 = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions";
-            RegistryKey key0 = Registry.LocalMachine.OpenSubKey(keyName0);
-            if (key0 == null) return ver;
-            string[] names = key0.GetSubKeyNames();
-            if ((names == null) || (names.Length <= 0)) { key0.Close(); return ver; }
+            const string keyName = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions";
+            RegistryKey extensionsKey = Registry.LocalMachine.OpenSubKey(keyName);
+            if (extensionsKey == null) return ver;
+            string[] names = extensionsKey.GetSubKeyNames();
+            if ((names == null) || (names.Length <= 0)) { extensionsKey.Close(); return ver; }
             char[] sep = { '.' };
             for (int i = 0; i < names.Length; i++)
             {
@@ -314,10 +314,10 @@ namespace JalviNix
                         ver.verMinor = Int32.Parse(strs[1]);
                     }
 
-                    RegistryKey key1 = key0.OpenSubKey(names[i]);
-                    if (key1 != null)
+                    RegistryKey versionKey = extensionsKey.OpenSubKey(names[i]);
+                    if (versionKey != null)
                     {
-                        object vObj = key1.GetValue("Version");
+                        object vObj = versionKey.GetValue("Version");
                         if (vObj != null)
                         {
                             strs = vObj.ToString().Split(sep);
@@ -348,11 +348,11 @@ namespace JalviNix
                                 }
                             }
                         }
-                        key1.Close();
+                        versionKey.Close();
                     }
                 }
             }
-            key0.Close();
+            extensionsKey.Close();
 
             return ver;
         }
@@ -362,20 +362,20 @@ namespace JalviNix
         {
             try
             {
-                String testStr = siteName;
+                String webAppName = siteName;
                 // The part before the first '/' names the web application. For example,
                 // "srv/sites/a" gives "srv", and a name with no '/' is used whole.
-                if (testStr.IndexOf('/') >= 0) testStr = testStr.Substring(0, testStr.IndexOf('/'));
+                if (webAppName.IndexOf('/') >= 0) webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
 
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
-                    return Utility.GetString("Error_No_Web_App") + " (" + testStr + ")";
+                    return Utility.GetString("Error_No_Web_App") + " (" + webAppName + ")";
                 }
 
                 SPSiteCollection siteCol = webApp.Sites;
-                SPSite sit = Utility.findLocalFarmSite(siteName);
-                if (sit != null)
+                SPSite site = Utility.findLocalFarmSite(siteName);
+                if (site != null)
                 {
                     string completeFile = null;
                     // The path is joined with a single backslash, whether or not fileLocation
@@ -389,7 +389,7 @@ namespace JalviNix
                         completeFile = fileLocation + "\\" + fileName;
                     }
                     // The final argument set to true overwrites an existing backup file.
-                    siteCol.Backup(sit.Url, completeFile, true);
+                    siteCol.Backup(site.Url, completeFile, true);
                     return Utility.GetString("Success_Site_Collection_Backup");
                 }
 
@@ -408,14 +408,14 @@ namespace JalviNix
             String retStr;
             try
             {
-                String testStr = siteName;
-                if (testStr.IndexOf('/') >= 0) testStr = testStr.Substring(0, testStr.IndexOf('/'));
+                String webAppName = siteName;
+                if (webAppName.IndexOf('/') >= 0) webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
 
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
                     retStr = Utility.GetString("Error_No_Web_App");
-                    retStr += " (" + testStr + ")";
+                    retStr += " (" + webAppName + ")";
                     return retStr;
                 }
 
@@ -423,7 +423,7 @@ namespace JalviNix
                 if (subsite == null)
                 {
                     retStr = Utility.GetString("Error_SubSite_Not_Found");
-                    retStr += " (" + testStr + webName + ")";
+                    retStr += " (" + webAppName + webName + ")";
                     return retStr;
                 }
 
@@ -470,14 +470,14 @@ namespace JalviNix
             String retStr;
             try
             {
-                String testStr = siteName;
-                if (testStr.IndexOf('/') >= 0) testStr = testStr.Substring(0, testStr.IndexOf('/'));
+                String webAppName = siteName;
+                if (webAppName.IndexOf('/') >= 0) webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
 
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
                     retStr = Utility.GetString("Error_No_Web_App");
-                    retStr += " (" + testStr + ")";
+                    retStr += " (" + webAppName + ")";
                     return retStr;
                 }
 
@@ -485,14 +485,14 @@ namespace JalviNix
                 if (subsite == null)
                 {
                     retStr = Utility.GetString("Error_SubSite_Not_Found");
-                    retStr += " (" + testStr + webName + ")";
+                    retStr += " (" + webAppName + webName + ")";
                     return retStr;
                 }
                 SPList lst = Utility.findLocalFarmWebList(siteName, webName, listTitle);
                 if (lst == null)
                 {
                     retStr = Utility.GetString("Error_List_Not_Found");
-                    retStr += " (" + testStr + webName + "/Lists/" + listTitle + ")";
+                    retStr += " (" + webAppName + webName + "/Lists/" + listTitle + ")";
                     return retStr;
                 }
 
@@ -537,14 +537,14 @@ namespace JalviNix
             String retStr;
             try
             {
-                String testStr = siteName;
-                if (testStr.IndexOf('/') >= 0) testStr = testStr.Substring(0, testStr.IndexOf('/'));
+                String webAppName = siteName;
+                if (webAppName.IndexOf('/') >= 0) webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
 
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
                     retStr = Utility.GetString("Error_No_Web_App");
-                    retStr += " (" + testStr + ")";
+                    retStr += " (" + webAppName + ")";
                     return retStr;
                 }
 
@@ -552,14 +552,14 @@ namespace JalviNix
                 if (subsite == null)
                 {
                     retStr = Utility.GetString("Error_SubSite_Not_Found");
-                    retStr += " (" + testStr + webName + ")";
+                    retStr += " (" + webAppName + webName + ")";
                     return retStr;
                 }
                 SPList lst = Utility.findLocalFarmWebList(siteName, webName, listTitle);
                 if (lst == null)
                 {
                     retStr = Utility.GetString("Error_List_Not_Found");
-                    retStr += " (" + testStr + webName + "/Lists/" + listTitle + ")";
+                    retStr += " (" + webAppName + webName + "/Lists/" + listTitle + ")";
                     return retStr;
                 }
 
@@ -567,7 +567,7 @@ namespace JalviNix
                 if (lstItem == null)
                 {
                     retStr = Utility.GetString("Error_List_Item_Not_Found");
-                    retStr += " (" + testStr + webName + "/Lists/" + listTitle + "/" + listItemTitle + ")";
+                    retStr += " (" + webAppName + webName + "/Lists/" + listTitle + "/" + listItemTitle + ")";
                     return retStr;
                 }
 
@@ -611,18 +611,18 @@ namespace JalviNix
         {
             try
             {
-                String testStr = siteName;
-                String testStr1 = siteName;
-                if (testStr.IndexOf('/') >= 0)
+                String webAppName = siteName;
+                String sitePath = siteName;
+                if (webAppName.IndexOf('/') >= 0)
                 {
-                    testStr = testStr.Substring(0, testStr.IndexOf('/'));
-                    testStr1 = siteName.Substring(siteName.IndexOf('/'));
+                    webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
+                    sitePath = siteName.Substring(siteName.IndexOf('/'));
                 }
-                testStr1 = Utility.getSiteRealURL(testStr1);
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                sitePath = Utility.getSiteRealURL(sitePath);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
-                    return Utility.GetString("Error_No_Web_App") + " (" + testStr + ")"; ;
+                    return Utility.GetString("Error_No_Web_App") + " (" + webAppName + ")";
                 }
                 SPSite site = Utility.findLocalFarmSite(siteName);
 
@@ -642,7 +642,7 @@ namespace JalviNix
                 {
                     siteUrl = webApp.Sites[0].Url;
                     siteUrl = siteUrl.Substring(0, siteUrl.IndexOf("//") + 2);
-                    siteUrl += testStr == siteName ? siteName : testStr + testStr1;
+                    siteUrl += webAppName == siteName ? siteName : webAppName + sitePath;
                 }
 
                 string completeFile = null;
@@ -663,7 +663,7 @@ namespace JalviNix
             catch (Exception e)
             {
                 SeldaraTrace.Trace("RestoreSite Exception:", e);
-                return Utility.GetString("Error_Site_Collection_Restored_Exception") + e.Message + Utility.GetString("StackTrace") + e.StackTrace + " (" + siteName + ")"; ;
+                return Utility.GetString("Error_Site_Collection_Restored_Exception") + e.Message + Utility.GetString("StackTrace") + e.StackTrace + " (" + siteName + ")";
             }
         }
 
@@ -673,23 +673,23 @@ namespace JalviNix
             // This parsing is done before the try block so that targetWeb is available for the
             // error message. An exception thrown here, for example from a null siteName, is not
             // caught.
-            String testStr = siteName;
-            String testStr1 = siteName;
-            if (testStr.IndexOf('/') >= 0)
+            String webAppName = siteName;
+            String sitePath = siteName;
+            if (webAppName.IndexOf('/') >= 0)
             {
-                testStr = testStr.Substring(0, testStr.IndexOf('/'));
-                testStr1 = siteName.Substring(siteName.IndexOf('/'));
+                webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
+                sitePath = siteName.Substring(siteName.IndexOf('/'));
             }
-            testStr1 = Utility.getSiteRealURL(testStr1);
+            sitePath = Utility.getSiteRealURL(sitePath);
             webName = Utility.getWebRealURL(webName);
-            String targetWeb = testStr + webName;
+            String targetWeb = webAppName + webName;
 
             try
             {
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
-                    return Utility.GetString("Error_No_Web_App") + " (" + testStr + ")";
+                    return Utility.GetString("Error_No_Web_App") + " (" + webAppName + ")";
                 }
                 SPSite site = Utility.findLocalFarmSite(siteName);
                 if( site == null)
@@ -733,7 +733,7 @@ namespace JalviNix
                 settings.UpdateVersions = SPUpdateVersions.Overwrite;
                 settings.FileCompression = true;
                 // With RetainObjectIdentity set to false, imported objects get new IDs, so a
-                // restore can sit alongside the content it was exported from.
+                // restore can site alongside the content it was exported from.
                 settings.RetainObjectIdentity = false;
                 settings.CommandLineVerbose = false;
                 settings.LogFilePath = logFilePath;
@@ -751,7 +751,7 @@ namespace JalviNix
             catch (Exception e)
             {
                 SeldaraTrace.Trace("RestoreSiteWeb Exception:", e);
-                return Utility.GetString("Error_Restore_Web_Exception") + e.Message + Utility.GetString("StackTrace") + e.StackTrace + " (" + targetWeb + ")"; ;
+                return Utility.GetString("Error_Restore_Web_Exception") + e.Message + Utility.GetString("StackTrace") + e.StackTrace + " (" + targetWeb + ")";
             }
         }
 
@@ -759,17 +759,17 @@ namespace JalviNix
         public String RestoreFullList(String siteName, String webName, String listTitle, String fileLocation, String fileName, bool overwrite)
         {
             String retStr;
-            String testStr = siteName;
-            if (testStr.IndexOf('/') >= 0) testStr = testStr.Substring(0, testStr.IndexOf('/'));
+            String webAppName = siteName;
+            if (webAppName.IndexOf('/') >= 0) webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
             webName = Utility.getWebRealURL(webName);
-            String targetList = testStr + webName + "/Lists/" + listTitle;
+            String targetList = webAppName + webName + "/Lists/" + listTitle;
             try
             {
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
                     retStr = Utility.GetString("Error_No_Web_App");
-                    retStr += " (" + testStr + ")";
+                    retStr += " (" + webAppName + ")";
                     return retStr;
                 }
                 SPSite site = Utility.findLocalFarmSite(siteName);
@@ -783,7 +783,7 @@ namespace JalviNix
                 if (subSite == null)
                 {
                     retStr = Utility.GetString("Error_SubSite_Not_Found");
-                    retStr += " (" + testStr + Utility.getWebRealURL(webName) + ")";
+                    retStr += " (" + webAppName + Utility.getWebRealURL(webName) + ")";
                     return retStr;
                 }
                 SPList lst = Utility.findLocalFarmWebList(siteName, webName, listTitle);
@@ -843,17 +843,17 @@ namespace JalviNix
         {
             String retStr;
 
-            String testStr = siteName;
-            if (testStr.IndexOf('/') >= 0) testStr = testStr.Substring(0, testStr.IndexOf('/'));
+            String webAppName = siteName;
+            if (webAppName.IndexOf('/') >= 0) webAppName = webAppName.Substring(0, webAppName.IndexOf('/'));
             webName = Utility.getWebRealURL(webName);
-            String targetList = testStr + webName + "/Lists/" + listTitle;
+            String targetList = webAppName + webName + "/Lists/" + listTitle;
             try
             {
-                SPWebApplication webApp = Utility.findLocalFarmWebApplication(testStr);
+                SPWebApplication webApp = Utility.findLocalFarmWebApplication(webAppName);
                 if (webApp == null)
                 {
                     retStr = Utility.GetString("Error_No_Web_App");
-                    retStr += " (" + testStr + ")";
+                    retStr += " (" + webAppName + ")";
                     return retStr;
                 }
                 SPSite site = Utility.findLocalFarmSite(siteName);
@@ -868,7 +868,7 @@ namespace JalviNix
                 if (subSite == null)
                 {
                     retStr = Utility.GetString("Error_SubSite_Not_Found");
-                    retStr += " (" + testStr + webName + ")";
+                    retStr += " (" + webAppName + webName + ")";
                     return retStr;
                 }
                 SPList lst = Utility.findLocalFarmWebList(siteName, webName, listTitle);
