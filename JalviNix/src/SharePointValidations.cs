@@ -331,12 +331,11 @@ namespace JalviNix
                 }
                 catch
                 {
-                    // If the disk size cannot be read, both values become ulong.MaxValue (-1
-                    // cast). Then required can never exceed freeDiskSpace, so the first test
-                    // passes and only the later checks can reject.
-                    long lResult = -1;       //version didn't do what I expected with uint...so return -1 
-                    freeDiskSpace = (ulong)lResult;
-                    totalCapacity = (ulong)lResult;
+                    // If the disk size cannot be read, both values become ulong.MaxValue. Then
+                    // required can never exceed freeDiskSpace, so the first test passes and only
+                    // the later checks can reject.
+                    freeDiskSpace = ulong.MaxValue;
+                    totalCapacity = ulong.MaxValue;
                 }
 
                 // The backup must fit into the space still free on the volume.
@@ -347,10 +346,9 @@ namespace JalviNix
                 }
                 else
                 {
-                    // A required size of all ones (-1 as ulong) means the size could not be
-                    // computed. Zero capacity means an unreadable volume. Both are treated as too
-                    // small.
-                    if (required == unchecked((ulong)(Int64)(-1)) || (totalCapacity == 0))
+                    // A required size of ulong.MaxValue means the size could not be computed. Zero
+                    // capacity means an unreadable volume. Both are treated as too small.
+                    if (required == ulong.MaxValue || (totalCapacity == 0))
                     {
                         Controller.statusMessage = Utility.GetString("Error_Size_Of_Backup_Loc_Small") + "\n" + Controller.statusMessage + "\n";
                         retVal = false;
