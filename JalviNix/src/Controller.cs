@@ -38,7 +38,7 @@ namespace JalviNix
         /* Parameters used for farm config backup and restore */
         private bool isConfigonly = true;
         /// <summary>
-        /// Both flags are never changed in the shown code, so backup is always configuration-only
+        /// Both flags are never changed, so backup is always configuration-only
         /// and restore always uses the Overwrite method.
         /// </summary>
         private bool isOverWriteonly = true;

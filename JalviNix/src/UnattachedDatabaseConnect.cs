@@ -1378,7 +1378,7 @@ ref IntPtr phToken);
 
                                                     SeldaraTrace.Trace("listItemURL: " + listItemURL);
 
-                                                    Guid goodLisItemGuid = Guid.Empty;
+                                                    Guid goodListItemGuid = Guid.Empty;
                                                     string goodListItemName = null;
                                                     // Reads the item's id, name and URL from the
                                                     // detached database under elevation. The deletions
@@ -1412,7 +1412,7 @@ ref IntPtr phToken);
                                                         }
                                                         SeldaraTrace.Trace("listItemURL: " + listItemURL);
 
-                                                        goodLisItemGuid = tempListItem.UniqueId;
+                                                        goodListItemGuid = tempListItem.UniqueId;
                                                         goodListItemName = tempListItem.Name;
 
                                                     });
@@ -1426,7 +1426,7 @@ ref IntPtr phToken);
                                                         // because each loop breaks on its first hit.
                                                         for (int i = 0; i < list.Items.Count; i++)
                                                         {
-                                                            if (list.Items[i].UniqueId.Equals(goodLisItemGuid))
+                                                            if (list.Items[i].UniqueId.Equals(goodListItemGuid))
                                                             {
                                                                 SeldaraTrace.Trace("delete old item based on GUID.");
                                                                 list.Items[i].Delete();
