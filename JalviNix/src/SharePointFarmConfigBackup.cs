@@ -19,8 +19,8 @@ namespace JalviNix
     public class SharePointFarmConfigBackup
     {
         //Instance delegates to go with async operations against Farm Backup methods
-        private delegate Guid MethodDelegate1(SPBackupSettings backupSettings);
-        private delegate void MethodDelegate2(Guid guid, SPBackupRestoreObject backupObject);
+        private delegate Guid CreateBackupRestoreDelegate(SPBackupSettings backupSettings);
+        private delegate void RunDelegate(Guid guid, SPBackupRestoreObject backupObject);
 
         /// <summary>
         /// Create backup settings needed for farm backup and return backupop GUID
@@ -92,18 +92,18 @@ namespace JalviNix
                 obj_backupSettings.ConfigurationOnly = isConfigonly;
 
                 //Prepare dummy delegate for async firing
-                MethodDelegate1 delegate1 = CallCreateBackupRestoreAsyn;
+                CreateBackupRestoreDelegate createBackupRestore = CallCreateBackupRestoreAsyn;
 
                 //Initial method call to get backup guid, this is needed to identify validate backup instance of SPBackrestoreObject to go
-                IAsyncResult iAsyncDelegate1 = delegate1.BeginInvoke(obj_backupSettings, null, null);
+                IAsyncResult createResult = createBackupRestore.BeginInvoke(obj_backupSettings, null, null);
 
                 Controller.success = Utility.GetString("Info_Getting_Backup_Guid");
                 Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
 
                 // Blocks until the id is created, so BeginInvoke here gives no parallel work; it
                 // just moves the call to a pool thread.
-                iAsyncDelegate1.AsyncWaitHandle.WaitOne();
-                Guid operationGuid = delegate1.EndInvoke(iAsyncDelegate1);
+                createResult.AsyncWaitHandle.WaitOne();
+                Guid operationGuid = createBackupRestore.EndInvoke(createResult);
 
                 Controller.success = Utility.GetString("Info_Ensuring_User_Has_Valid_Compnt");
                 Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
@@ -146,19 +146,19 @@ namespace JalviNix
                             }
 
                             //Prepare the nondeligate instance to fire the backup based on guIdboperation
-                            MethodDelegate2 delegate2 = CallRunAsyn;
+                            RunDelegate run = CallRunAsyn;
 
                             Controller.success = Utility.GetString("Info_Backup_Running_Synchronously");
                             Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
 
                             //Fire the backup run for the validated SPBackupRestoreObject
-                            IAsyncResult iAsyncDelegate2 = delegate2.BeginInvoke(operationGuid, obj_SPBackupRestoreObject, null, null);
+                            IAsyncResult runResult = run.BeginInvoke(operationGuid, obj_SPBackupRestoreObject, null, null);
 
                             //Blocking process to wait till asyn operation gets over. Pretty safe
                             // EndInvoke still runs after the wait because delegate BeginInvoke
                             // needs it to release resources and rethrow exceptions.
-                            iAsyncDelegate2.AsyncWaitHandle.WaitOne();
-                            delegate2.EndInvoke(iAsyncDelegate2);
+                            runResult.AsyncWaitHandle.WaitOne();
+                            run.EndInvoke(runResult);
 
                             //Even if asyn operations completes successfully SDK provides an option to call this as a closing the job gracefully
                             SPBackupRestoreConsole.Remove(operationGuid);

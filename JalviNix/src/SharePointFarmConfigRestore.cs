@@ -20,8 +20,8 @@ namespace JalviNix
     public class SharePointFarmConfigRestore
     {
         //Instance delegates to go with async operations against Farm Restore methods
-        private delegate Guid MethodDelegate1(SPRestoreSettings restoreSettings);
-        private delegate void MethodDelegate2(Guid guid, SPBackupRestoreObject restoreObject);
+        private delegate Guid CreateBackupRestoreDelegate(SPRestoreSettings restoreSettings);
+        private delegate void RunDelegate(Guid guid, SPBackupRestoreObject restoreObject);
 
         /// <summary>
         /// This call creates a SPBackupRestoreSetting instance based on restore configuration,
@@ -97,17 +97,17 @@ namespace JalviNix
                 restoreSettings.ConfigurationOnly = isConfigonly;
 
                 //Prepare dummy delegate for async firing
-                MethodDelegate1 delegate1 = CallCreateBackupRestoreAsyn;           
+                CreateBackupRestoreDelegate createBackupRestore = CallCreateBackupRestoreAsyn;           
 
                 //Initial method call to get restore guid, this is needed to identify validate restore instance of SPBackrestoreObject to go
-                IAsyncResult iAsyncDelegate1 = delegate1.BeginInvoke(restoreSettings, null, null);
+                IAsyncResult createResult = createBackupRestore.BeginInvoke(restoreSettings, null, null);
 
                 Controller.success = Utility.GetString("Info_Getting_Restore_Guid");
                 Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
 
                 // Waits for the job id before any lookup, because FindItems needs it.
-                iAsyncDelegate1.AsyncWaitHandle.WaitOne();
-                Guid operationGuid = delegate1.EndInvoke(iAsyncDelegate1);
+                createResult.AsyncWaitHandle.WaitOne();
+                Guid operationGuid = createBackupRestore.EndInvoke(createResult);
 
 
                 Controller.success = Utility.GetString("Info_Ensuring_User_Has_Valid_Compnt");
@@ -145,17 +145,17 @@ namespace JalviNix
                     }
 
                     //Prepare the nondeligate instance to fire the restore based on guIdboperation
-                    MethodDelegate2 delegate2 = CallRunAsyn;
+                    RunDelegate run = CallRunAsyn;
 
                     Controller.success = Utility.GetString("Info_Restoration_Running_Synchronously");
                     Controller.statusMessage = Controller.success + "\n" + Controller.statusMessage + "\n";
 
                     //Fire the restore run for the found SPBackupRestoreObject
-                    IAsyncResult iAsyncDelegate2 = delegate2.BeginInvoke(operationGuid, obj_SPBackupRestoreObject, null, null);
+                    IAsyncResult runResult = run.BeginInvoke(operationGuid, obj_SPBackupRestoreObject, null, null);
 
                     //Blocking process to wait till asyn operation gets over. Pretty safe
-                    iAsyncDelegate2.AsyncWaitHandle.WaitOne();
-                    delegate2.EndInvoke(iAsyncDelegate2);
+                    runResult.AsyncWaitHandle.WaitOne();
+                    run.EndInvoke(runResult);
 
                     //Even if asyn operations completes successfully SDK provides an option to call this as a closing the job gracefully
                     SPBackupRestoreConsole.Remove(operationGuid);
