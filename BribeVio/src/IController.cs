@@ -34,7 +34,8 @@ namespace BribeVio
 		/// order of members below is part of the contract.
 		/// </summary>
 		[DispId(60041)]
-		bool ValidateStartUI(String mailServernm, String mailServerunm, String maiServerpwd, String casNm, String casUsernm, String casPwd, String curtCultureNm, String sDoamin); bool ValidateSearchUI(string mailSubject, string mailTo, string mailFrom, System.DateTime toDate, System.DateTime fromDate, string mailBody);
+		bool ValidateStartUI(String mailServernm, String mailServerunm, String mailServerpwd, String casNm, String casUsernm, String casPwd, String curtCultureNm, String sDomain);
+		bool ValidateSearchUI(string mailSubject, string mailTo, string mailFrom, System.DateTime toDate, System.DateTime fromDate, string mailBody);
 		bool ValidateOpenEDBUI(string edbFilePath, string logFilePath);
 		bool ValidateNewMailboxCreation(string sName, string sUserLogonName, int iDomainNameIndex, string sPassword, string sConfirmPassword);
 		bool ValidateMailboxDBSelection(int iMailboxDBIndex);
