@@ -411,8 +411,8 @@ namespace BribeVio
             String sStatus = string.Empty;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                sStatus = objCmlet.RestoreMailBox(sRDBName, sSourceMailBox, sTargetMailbox,
+                CmdLet objCmdLet = new CmdLet();
+                sStatus = objCmdLet.RestoreMailBox(sRDBName, sSourceMailBox, sTargetMailbox,
                     sTargetFolder, sIncludeFolders);
             }
             catch (Exception ex)
@@ -441,8 +441,8 @@ namespace BribeVio
             MailboxRestoreRequestEntity objMailboxRestoreRequestEntity = null;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                objMailboxRestoreRequestEntity = objCmlet.MailboxRestoreRequestStatistics(sRequestId);
+                CmdLet objCmdLet = new CmdLet();
+                objMailboxRestoreRequestEntity = objCmdLet.MailboxRestoreRequestStatistics(sRequestId);
             }
             catch (Exception ex)
             {
@@ -464,8 +464,8 @@ namespace BribeVio
         {
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.RemoveMailboxRestoreRequest(sRequestId);
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.RemoveMailboxRestoreRequest(sRequestId);
             }
             catch (Exception ex)
             {
@@ -487,8 +487,8 @@ namespace BribeVio
 
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                folderNames = objCmlet.WellKnownFolders();
+                CmdLet objCmdLet = new CmdLet();
+                folderNames = objCmdLet.WellKnownFolders();
             }
             catch (Exception ex)
             {
@@ -506,19 +506,19 @@ namespace BribeVio
         /// <returns>int[] with list of well known limited folder names.</returns>
         public int[] WellKnownFolderNames()
         {
-            int[] arraowellKnownFolderNames = null;
+            int[] wellKnownFolderNames = null;
 
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                arraowellKnownFolderNames = objCmlet.WellKnownFolderNames();
+                CmdLet objCmdLet = new CmdLet();
+                wellKnownFolderNames = objCmdLet.WellKnownFolderNames();
             }
             catch (Exception ex)
             {
                 SeldaraTrace.Trace("WellKnownFolderNames", ex);
                 throw new Exception(Utility.GetString("Exception_WellKnownFolders") + ex.Message + "\n" + ex.StackTrace);
             }
-            return arraowellKnownFolderNames;
+            return wellKnownFolderNames;
         }//method WellKnownFolderNames
 
         #endregion
@@ -802,8 +802,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.Initialize(sServerName, sUserName, sPassword);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.Initialize(sServerName, sUserName, sPassword);
             }
             catch (Exception ex)
             {
@@ -831,8 +831,8 @@ namespace BribeVio
             string sRDBName = "";
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                sRDBName = objCmlet.CreateRecoveryDB(sMailBoxServerName, edbFilePath,
+                CmdLet objCmdLet = new CmdLet();
+                sRDBName = objCmdLet.CreateRecoveryDB(sMailBoxServerName, edbFilePath,
                     edbLogFolderPath);
             }
             catch (Exception ex)
@@ -861,13 +861,13 @@ namespace BribeVio
             {
                 // The parameter is reused to hold the result, so the catch trace shows the server
                 // name only if the call threw before assignment.
-                CmdLet objCmlet = new CmdLet();
-                sServerName = objCmlet.GetEWSURL(sServerName);
+                CmdLet objCmdLet = new CmdLet();
+                sServerName = objCmdLet.GetEWSURL(sServerName);
             }
             catch (Exception ex)
             {
                 SeldaraTrace.Trace("GetEWSURL", ex);
-                SeldaraTrace.Trace("CreateRecoveryDB: sServerName=", sServerName);
+                SeldaraTrace.Trace("GetEWSURL: sServerName=", sServerName);
                 throw new Exception(Utility.GetString("Exception_GetEWSURL")
                     + ex.Message + "\n" + ex.StackTrace);
             }
@@ -885,8 +885,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.CheckEWSPermissions(sServerName);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.CheckEWSPermissions(sServerName);
             }
             catch (Exception ex)
             {
@@ -908,8 +908,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.CheckDiscoveryManagementMembership(sUser);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.CheckDiscoveryManagementMembership(sUser);
             }
             catch (Exception ex)
             {
@@ -932,8 +932,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.CheckOrganizationManagementMembership(sUser);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.CheckOrganizationManagementMembership(sUser);
             }
             catch (Exception ex)
             {
@@ -956,8 +956,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.CheckImpersonationPermissions(sUser);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.CheckImpersonationPermissions(sUser);
             }
             catch (Exception ex)
             {
@@ -979,8 +979,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.IsExchange2010SP2(sServerName);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.IsExchange2010SP2(sServerName);
             }
             catch (Exception ex)
             {
@@ -1002,8 +1002,8 @@ namespace BribeVio
             bool bStatus = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bStatus = objCmlet.IsExchange2013(sServerName);
+                CmdLet objCmdLet = new CmdLet();
+                bStatus = objCmdLet.IsExchange2013(sServerName);
             }
             catch (Exception ex)
             {
@@ -1024,8 +1024,8 @@ namespace BribeVio
         {
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.MountRDB(sRDBName);
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.MountRDB(sRDBName);
             }
             catch (Exception ex)
             {
@@ -1045,8 +1045,8 @@ namespace BribeVio
         {
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.DisMountRDB(sRDBName);
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.DisMountRDB(sRDBName);
             }
             catch (Exception ex)
             {
@@ -1065,8 +1065,8 @@ namespace BribeVio
         {
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.RemoveRecoveryDBs();
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.RemoveRecoveryDBs();
             }
             catch (Exception ex)
             {
@@ -1088,8 +1088,8 @@ namespace BribeVio
             string[] arrayStrMBName = null;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                arrayStrMBName = objCmlet.GetMailBoxes(sDataBase);
+                CmdLet objCmdLet = new CmdLet();
+                arrayStrMBName = objCmdLet.GetMailBoxes(sDataBase);
             }
             catch (Exception ex)
             {
@@ -1111,8 +1111,8 @@ namespace BribeVio
             MailBoxEntity[] arrayMailBoxEntity = null;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                arrayMailBoxEntity = objCmlet.GetExchangeMailBoxes();
+                CmdLet objCmdLet = new CmdLet();
+                arrayMailBoxEntity = objCmdLet.GetExchangeMailBoxes();
             }
             catch (Exception ex)
             {
@@ -1135,8 +1135,8 @@ namespace BribeVio
 
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                sSearchStatus = objCmlet.SearchRecoveryDB((SearchRecoveryDBEntity)search);
+                CmdLet objCmdLet = new CmdLet();
+                sSearchStatus = objCmdLet.SearchRecoveryDB((SearchRecoveryDBEntity)search);
             }
             catch (Exception ex)
             {
@@ -1170,8 +1170,8 @@ namespace BribeVio
 
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                sSearchStatus = objCmlet.SearchRecoveryDB((SearchRecoveryDBEntity)search, sFolder);
+                CmdLet objCmdLet = new CmdLet();
+                sSearchStatus = objCmdLet.SearchRecoveryDB((SearchRecoveryDBEntity)search, sFolder);
             }
             catch (Exception ex)
             {
@@ -1201,8 +1201,8 @@ namespace BribeVio
             bool bResult = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bResult = objCmlet.NewMailboxRepairRequestDetect((NewMailboxRepairRequestDetectEntity)repairEntity);
+                CmdLet objCmdLet = new CmdLet();
+                bResult = objCmdLet.NewMailboxRepairRequestDetect((NewMailboxRepairRequestDetectEntity)repairEntity);
             }
             catch (Exception ex)
             {
@@ -1227,8 +1227,8 @@ namespace BribeVio
             bool bResult = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
-                bResult = objCmlet.GetEventLog((GetEventLogEntity)getEventLogEntity, eventID);
+                CmdLet objCmdLet = new CmdLet();
+                bResult = objCmdLet.GetEventLog((GetEventLogEntity)getEventLogEntity, eventID);
             }
             catch (Exception ex)
             {
@@ -1253,7 +1253,7 @@ namespace BribeVio
             bool bResult = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
+                CmdLet objCmdLet = new CmdLet();
                 // A pending cancel request is consumed here. The flag is reset before throwing, so
                 // only one operation is cancelled.
                 if (bCancelRDBcorruptDetectRepair)
@@ -1261,7 +1261,7 @@ namespace BribeVio
                     bCancelRDBcorruptDetectRepair = false;
                     throw new Exception("User cancelled the recovery database corruption repair operation.");
                 }
-                bResult = objCmlet.NewMailboxRepairRequest((NewMailboxRepairRequestEntity)repairEntity);
+                bResult = objCmdLet.NewMailboxRepairRequest((NewMailboxRepairRequestEntity)repairEntity);
                 // A false result is turned into an exception, so callers see either true or a
                 // thrown error, never false.
                 if (bResult == true)
@@ -1396,10 +1396,10 @@ namespace BribeVio
             bool bResult = false;
             try
             {
-                CmdLet objCmlet = new CmdLet();
+                CmdLet objCmdLet = new CmdLet();
                 // The cached scriptFile is run, not tscriptFile, so isResetSearchIndexValid must
                 // have succeeded first. Otherwise the script path is an empty string.
-                bResult = objCmlet.ResetSearchIndex(scriptFile, param1, param2);
+                bResult = objCmdLet.ResetSearchIndex(scriptFile, param1, param2);
             }
             catch (Exception ex)
             {
@@ -1424,8 +1424,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("GetMountedRecoveryDB, sMailBoxServerName=", sMailBoxServerName);
-                CmdLet objCmlet = new CmdLet();
-                sRDBName = objCmlet.GetMountedRecoveryDB(sMailBoxServerName);
+                CmdLet objCmdLet = new CmdLet();
+                sRDBName = objCmdLet.GetMountedRecoveryDB(sMailBoxServerName);
             }
             catch (Exception ex)
             {
@@ -1454,8 +1454,8 @@ namespace BribeVio
                 // lookup succeeds.
                 SeldaraTrace.Trace("IsExistingRecoveryDB, sMailBoxServerName="
                     , sMailBoxServerName, ", sEdbFilePath=", sEdbFilePath, ",sLogFolderPath=", sLogFolderPath);
-                CmdLet objCmlet = new CmdLet();
-                sRDBName = objCmlet.IsExistingRecoveryDB(sMailBoxServerName, sEdbFilePath, sLogFolderPath);
+                CmdLet objCmdLet = new CmdLet();
+                sRDBName = objCmdLet.IsExistingRecoveryDB(sMailBoxServerName, sEdbFilePath, sLogFolderPath);
             }
             catch (Exception ex)
             {
@@ -1476,7 +1476,7 @@ namespace BribeVio
         /// <returns>true or false.</returns>
         public Boolean CleanUp(Boolean removePhysicalFile)
         {
-            CmdLet objCmlet = null;
+            CmdLet objCmdLet = null;
             RDBEntityCollection rdbEntityCollection = null;
 
             Boolean bStatus = false;
@@ -1484,10 +1484,10 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("CleanUP");
-                objCmlet = new CmdLet();
+                objCmdLet = new CmdLet();
                 // Mounted databases are dismounted before dismounted ones are listed and removed.
                 // The dismounts done here then show up in the second list.
-                rdbEntityCollection = objCmlet.ListRecoveryDBs(true);
+                rdbEntityCollection = objCmdLet.ListRecoveryDBs(true);
                 nCount = rdbEntityCollection.arrRDBEntity.Length;
                 for (int i = 0; i < nCount; i++)
                 {
@@ -1497,11 +1497,11 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("CleanUP: dismount database="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmlet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
                     }
                 }
 
-                rdbEntityCollection = objCmlet.ListRecoveryDBs(false);
+                rdbEntityCollection = objCmdLet.ListRecoveryDBs(false);
                 nCount = rdbEntityCollection.arrRDBEntity.Length;
                 for (int i = 0; i < nCount; i++)
                 {
@@ -1509,7 +1509,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("CleanUP: remove database="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmlet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
                     }
                 }
 
@@ -1534,7 +1534,7 @@ namespace BribeVio
                 }
                 // Recovery folders are deleted even when the credential block was skipped. Success
                 // is reported only if every step before this one returned without throwing.
-                objCmlet.DeleteRecoveryFolders();
+                objCmdLet.DeleteRecoveryFolders();
                 bStatus = true;
 
             }
@@ -1553,16 +1553,16 @@ namespace BribeVio
         /// </summary>
         public void DisMountMountedRDB()
         {
-            CmdLet objCmlet = null;
+            CmdLet objCmdLet = null;
             RDBEntityCollection rdbEntityCollection = null;
             int nCount = 0;
             try
             {
                 SeldaraTrace.Trace("DisMountMountedRDB");
-                objCmlet = new CmdLet();
+                objCmdLet = new CmdLet();
                 // This lists only mounted databases and applies the same "RDB_" name filter as
                 // CleanUp.
-                rdbEntityCollection = objCmlet.ListRecoveryDBs(true);
+                rdbEntityCollection = objCmdLet.ListRecoveryDBs(true);
                 nCount = rdbEntityCollection.arrRDBEntity.Length;
                 for (int i = 0; i < nCount; i++)
                 {
@@ -1570,7 +1570,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("DisMountMountedRDB, name="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmlet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
                     }
                 }
             }
@@ -1587,16 +1587,16 @@ namespace BribeVio
         /// </summary>
         public void RemoveDisMountedRDB()
         {
-            CmdLet objCmlet = null;
+            CmdLet objCmdLet = null;
             RDBEntityCollection rdbEntityCollection = null;
             int nCount = 0;
             try
             {
                 SeldaraTrace.Trace("RemoveDisMountedRDB");
-                objCmlet = new CmdLet();
+                objCmdLet = new CmdLet();
                 // This lists only dismounted databases. Mounted ones must be dismounted first to
                 // be removed by this path.
-                rdbEntityCollection = objCmlet.ListRecoveryDBs(false);
+                rdbEntityCollection = objCmdLet.ListRecoveryDBs(false);
                 nCount = rdbEntityCollection.arrRDBEntity.Length;
                 for (int i = 0; i < nCount; i++)
                 {
@@ -1604,7 +1604,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("RemoveDisMountedRDB: name="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmlet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
                     }
                 }
             }
@@ -1625,8 +1625,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("RemoveRecoveryDB, sRDBName=", sRDBName);
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.RemoveRecoveryDB(sRDBName);
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.RemoveRecoveryDB(sRDBName);
             }
             catch (Exception ex)
             {
@@ -1666,8 +1666,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("DeleteDiscoSearchMailbox");
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.DeleteRecoveryFolders();
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.DeleteRecoveryFolders();
             }
             catch (Exception ex)
             {
@@ -1685,8 +1685,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("DeleteRecoveryFolders");
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.DeleteRecoveryFolders();
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.DeleteRecoveryFolders();
             }
             catch (Exception ex)
             {
@@ -1705,8 +1705,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("DeleteRecoveryFolder: sFolderName=", sFolderName);
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.DeleteRecoveryFolder(sFolderName);
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.DeleteRecoveryFolder(sFolderName);
             }
             catch (Exception ex)
             {
@@ -1732,11 +1732,11 @@ namespace BribeVio
             {
                 SeldaraTrace.Trace("RestoreEmailsToTarget: sTargetFolderName=",
                     sTargetFolderName);
-                CmdLet objCmlet = new CmdLet();
+                CmdLet objCmdLet = new CmdLet();
 
                 // -1 is passed as the top folder id. RestoreEmailsToMailBoxes passes the same
                 // value through the folder-id path.
-                nCounter = objCmlet.RestoreEmailsToTarget(arrMailID, sTargetMailbox, -1, sTargetFolderName);
+                nCounter = objCmdLet.RestoreEmailsToTarget(arrMailID, sTargetMailbox, -1, sTargetFolderName);
             }
             catch (Exception ex)
             {
@@ -1764,9 +1764,9 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("RestoreEmailsToTargetFolderID: nTopFolderId=" + nTopFolderId);
-                CmdLet objCmlet = new CmdLet();
+                CmdLet objCmdLet = new CmdLet();
 
-                nCounter = objCmlet.RestoreEmailsToTarget(arrMailID, sTargetMailbox, nTopFolderId, sTargetFolderName);
+                nCounter = objCmdLet.RestoreEmailsToTarget(arrMailID, sTargetMailbox, nTopFolderId, sTargetFolderName);
             }
             catch (Exception ex)
             {
@@ -1849,11 +1849,11 @@ namespace BribeVio
             {
                 SeldaraTrace.Trace("RestoreEmailsToOriginal: sTargetFolderName="
                     , sTargetFolderName);
-                CmdLet objCmlet = new CmdLet();
+                CmdLet objCmdLet = new CmdLet();
                 // The cast needs the array's runtime type to be EmailEntity[]. An array created as
                 // IEmailEntity[] throws InvalidCastException here, even when it holds EmailEntity
                 // objects.
-                nCounter = objCmlet.RestoreEmailsToOriginal((EmailEntity[])arrEmailEntity, sTargetFolderName);
+                nCounter = objCmdLet.RestoreEmailsToOriginal((EmailEntity[])arrEmailEntity, sTargetFolderName);
             }
             catch (Exception ex)
             {
@@ -1910,8 +1910,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("DownloadFileAttachments: sDownloadPath=", sDownloadPath);
-                CmdLet objCmlet = new CmdLet();
-                nCounter = objCmlet.DownloadFileAttachments((EmailEntity[])arrEmailEntity, sDownloadPath);
+                CmdLet objCmdLet = new CmdLet();
+                nCounter = objCmdLet.DownloadFileAttachments((EmailEntity[])arrEmailEntity, sDownloadPath);
             }
             catch (Exception ex)
             {
@@ -1934,8 +1934,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("GetEmailsFromSearchResults: sFolderName=", sFolderName);
-                CmdLet objCmlet = new CmdLet();
-                objEmailEntity = objCmlet.GetEmailsFromSearchResults(sFolderName);
+                CmdLet objCmdLet = new CmdLet();
+                objEmailEntity = objCmdLet.GetEmailsFromSearchResults(sFolderName);
             }
             catch (Exception ex)
             {
@@ -1968,8 +1968,8 @@ namespace BribeVio
             {
                 SeldaraTrace.Trace("GetEmailsFromSearchResults: sFolderName="
                     , sFolderName, ",sAttachmentStatus=", sAttachmentStatus);
-                CmdLet objCmlet = new CmdLet();
-                objEmailEntity = objCmlet.GetEmailsFromSearchResults(sFolderName, sAttachmentStatus);
+                CmdLet objCmdLet = new CmdLet();
+                objEmailEntity = objCmdLet.GetEmailsFromSearchResults(sFolderName, sAttachmentStatus);
             }
             catch (Exception ex)
             {
@@ -2035,8 +2035,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("Close");
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.Close();
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.Close();
             }
             catch (Exception ex)
             {
@@ -2060,8 +2060,8 @@ namespace BribeVio
             {
                 // The password is left out of the trace. Only the name and address are logged.
                 SeldaraTrace.Trace("NewMailBox: Name=", sName, ", SMTP Address=", sSMTPAddress);
-                CmdLet objCmlet = new CmdLet();
-                objCmlet.NewMailBox(sName, sPassword, sSMTPAddress, sMailboxDBName);
+                CmdLet objCmdLet = new CmdLet();
+                objCmdLet.NewMailBox(sName, sPassword, sSMTPAddress, sMailboxDBName);
             }
             catch (Exception ex)
             {
@@ -2085,8 +2085,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("GetExchangeDomainNames");
-                CmdLet objCmlet = new CmdLet();
-                domainNames = objCmlet.GetExchangeDomainNames();
+                CmdLet objCmdLet = new CmdLet();
+                domainNames = objCmdLet.GetExchangeDomainNames();
             }
             catch (Exception ex)
             {
@@ -2110,8 +2110,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("GetMailBoxDatabase");
-                CmdLet objCmlet = new CmdLet();
-                arrmbdb = objCmlet.GetMailBoxDatabase();
+                CmdLet objCmdLet = new CmdLet();
+                arrmbdb = objCmdLet.GetMailBoxDatabase();
             }
             catch (Exception ex)
             {
@@ -2136,10 +2136,10 @@ namespace BribeVio
             string[] arraMBFolders = null;
             try
             {
-                SeldaraTrace.Trace("SearchRecoveryDB2013: Mailbox="
-                    , sMailBox, ", sFolderScope=", sFolderScope, ", sFolderScope=", sFolderScope);
-                CmdLet objCmlet = new CmdLet();
-                arraMBFolders = objCmlet.GetMailBoxFolders(sMailBox, sFolderScope, sSubFolderPath);
+                SeldaraTrace.Trace("GetMailBoxFolders: Mailbox="
+                    , sMailBox, ", sFolderScope=", sFolderScope, ", sSubFolderPath=", sSubFolderPath);
+                CmdLet objCmdLet = new CmdLet();
+                arraMBFolders = objCmdLet.GetMailBoxFolders(sMailBox, sFolderScope, sSubFolderPath);
                 // Folders are sorted in place by ordinal-culture string order before they are
                 // returned. A null result from CmdLet makes Array.Sort throw, which the catch
                 // rewraps.
@@ -2191,8 +2191,8 @@ namespace BribeVio
                 }
 
                 SeldaraTrace.Trace("SearchRecoveryDB2013: Mailbox GUID=", sMailbox);
-                CmdLet objCmlet = new CmdLet();
-                sSearchStatus = objCmlet.SearchRecoveryDB2013((SearchRecoveryDBEntity)search, sMailbox);
+                CmdLet objCmdLet = new CmdLet();
+                sSearchStatus = objCmdLet.SearchRecoveryDB2013((SearchRecoveryDBEntity)search, sMailbox);
             }
 
             catch (Exception ex)
@@ -2221,8 +2221,8 @@ namespace BribeVio
             try
             {
                 SeldaraTrace.Trace("GetEmailsFromRestoredMailBoxes");
-                CmdLet objCmlet = new CmdLet();
-                email = objCmlet.GetEmailsFromRestoredMailBoxes(search, sFolderName, iAttachmentStatus);
+                CmdLet objCmdLet = new CmdLet();
+                email = objCmdLet.GetEmailsFromRestoredMailBoxes(search, sFolderName, iAttachmentStatus);
             }
             catch (Exception ex)
             {
@@ -2387,7 +2387,7 @@ namespace BribeVio
             if (!rdbRepaired)
             {
                 //If rdb is corrupted then repair it.
-                BribeVio.NewMailboxRepairRequestEntity objmrr = new BribeVio.NewMailboxRepairRequestEntity();
+                NewMailboxRepairRequestEntity objmrr = new NewMailboxRepairRequestEntity();
                 objmrr.rdbName = RDBName;
                 // The repair reuses the request id that the detect entity holds after detection,
                 // so detection must run first.
@@ -2415,8 +2415,8 @@ namespace BribeVio
                 SeldaraTrace.Trace("PrepareDBWithEseUtil: MailBox Server Name=", sMailBoxServerName);
                 SeldaraTrace.Trace("PrepareDBWithEseUtil: Edb File=", sEdbFilePath);
                 SeldaraTrace.Trace("PrepareDBWithEseUtil: Log Folder=", sLogFolderPath);
-                CmdLet objCmlet = new CmdLet();
-                bResult = objCmlet.PrepareDBWithEseUtil(sMailBoxServerName, sEdbFilePath, sLogFolderPath);
+                CmdLet objCmdLet = new CmdLet();
+                bResult = objCmdLet.PrepareDBWithEseUtil(sMailBoxServerName, sEdbFilePath, sLogFolderPath);
                 // The status message is cleared only on success. On failure the wrapped exception
                 // carries the text instead.
                 statusMessage = string.Empty;
