@@ -1497,7 +1497,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("CleanUP: dismount database="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmdLet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
                     }
                 }
 
@@ -1509,7 +1509,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("CleanUP: remove database="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmdLet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
                     }
                 }
 
@@ -1570,7 +1570,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("DisMountMountedRDB, name="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmdLet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.DisMountRDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
                     }
                 }
             }
@@ -1604,7 +1604,7 @@ namespace BribeVio
                     {
                         SeldaraTrace.Trace("RemoveDisMountedRDB: name="
                             , rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
-                        objCmdLet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB.ToString());
+                        objCmdLet.RemoveRecoveryDB(rdbEntityCollection.arrRDBEntity[i].sRecoveryDB);
                     }
                 }
             }
