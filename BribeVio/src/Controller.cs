@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
@@ -2011,7 +2012,7 @@ namespace BribeVio
                 SeldaraTrace.Trace("ValidateUser: domainName=", domainName,
                     ",userName=", userName);
                 // The password is passed on but is never written to the trace.
-                bResult = BribeVio.Utility.ValidateUser(domainName, userName, password);
+                bResult = Utility.ValidateUser(domainName, userName, password);
 
             }
             catch (Exception ex)
@@ -2246,39 +2247,39 @@ namespace BribeVio
         {
             // The rules are returned with IDs 1 to 5, all with Success false. Their order matches
             // the cases handled in CheckExchangePrerequisite.
-            System.Collections.Generic.List<ExchangePrerequisiteRuleEntity> list = new System.Collections.Generic.List<ExchangePrerequisiteRuleEntity>();
+            List<ExchangePrerequisiteRuleEntity> list = new List<ExchangePrerequisiteRuleEntity>();
 
             list.Add(new ExchangePrerequisiteRuleEntity
             {
-                RuleID = 1,
+                RuleID = (int)PrerequisiteRuleID.EWSPermissionRule,
                 Name = "Exchange Web Service Permission",
                 Message = "",
                 Success = false
             });
             list.Add(new ExchangePrerequisiteRuleEntity
             {
-                RuleID = 2,
+                RuleID = (int)PrerequisiteRuleID.DiscoveryPermissionRule,
                 Name = "Discovery Management Group Membership Permission",
                 Message = "",
                 Success = false
             });
             list.Add(new ExchangePrerequisiteRuleEntity
             {
-                RuleID = 3,
+                RuleID = (int)PrerequisiteRuleID.OrganizationPermissionRule,
                 Name = "Organization Management Group Membership Permission",
                 Message = "",
                 Success = false
             });
             list.Add(new ExchangePrerequisiteRuleEntity
             {
-                RuleID = 4,
+                RuleID = (int)PrerequisiteRuleID.ImpersonationPermissionRule,
                 Name = "Impersonation Permission",
                 Message = "",
                 Success = false
             });
             list.Add(new ExchangePrerequisiteRuleEntity
             {
-                RuleID = 5,
+                RuleID = (int)PrerequisiteRuleID.ExchangeVersionRule,
                 Name = "Exchange Version",
                 Message = "",
                 Success = false
@@ -2377,24 +2378,24 @@ namespace BribeVio
             bool rdbRepaired = false;
 
             //Detect RDB corruption
-            NewMailboxRepairRequestDetectEntity objmrrd = new NewMailboxRepairRequestDetectEntity();
-            objmrrd.rdbName = RDBName;
-            GetEventLogEntity objgel = new GetEventLogEntity();
-            objgel.computerName = CASNodeName;
+            NewMailboxRepairRequestDetectEntity objDetectEntity = new NewMailboxRepairRequestDetectEntity();
+            objDetectEntity.rdbName = RDBName;
+            GetEventLogEntity objEventLogEntity = new GetEventLogEntity();
+            objEventLogEntity.computerName = CASNodeName;
             // The detection result doubles as the "good" flag. True means not corrupted, and a
             // repair is started only when detection returns false.
-            rdbRepaired = DetectRDBCorruption(objmrrd, objgel);
+            rdbRepaired = DetectRDBCorruption(objDetectEntity, objEventLogEntity);
             if (!rdbRepaired)
             {
                 //If rdb is corrupted then repair it.
-                NewMailboxRepairRequestEntity objmrr = new NewMailboxRepairRequestEntity();
-                objmrr.rdbName = RDBName;
+                NewMailboxRepairRequestEntity objRepairEntity = new NewMailboxRepairRequestEntity();
+                objRepairEntity.rdbName = RDBName;
                 // The repair reuses the request id that the detect entity holds after detection,
                 // so detection must run first.
-                objmrr.requestID = objmrrd.requestID;
+                objRepairEntity.requestID = objDetectEntity.requestID;
                 // Cancellation and failure here propagate as exceptions and are not caught by this
                 // method.
-                rdbRepaired = NewMailboxRepairRequest(objmrr);
+                rdbRepaired = NewMailboxRepairRequest(objRepairEntity);
             }
             SeldaraTrace.Trace("ValidateAndRepairRDB: good=", rdbRepaired);
             return rdbRepaired;
